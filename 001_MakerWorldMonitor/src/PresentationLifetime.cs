@@ -1,0 +1,38 @@
+using System;
+
+namespace MakerWorldMonitor;
+
+/// <summary>
+/// Phases move Idle to Playing to Fading, and any non-terminal phase may end in exactly one
+/// terminal phase.
+/// </summary>
+internal sealed class PresentationLifetime
+{
+    internal PresentationPhase Phase { get; private set; }
+    internal bool IsActive => Phase is PresentationPhase.Playing or PresentationPhase.Fading;
+    internal bool IsTerminal => Phase is PresentationPhase.Closed or PresentationPhase.Disabled or PresentationPhase.Stopped;
+    internal bool Start()
+    {
+        if (Phase != PresentationPhase.Idle) return false;
+        Phase = PresentationPhase.Playing;
+        return true;
+    }
+    internal bool Fade()
+    {
+        if (Phase != PresentationPhase.Playing) return false;
+        Phase = PresentationPhase.Fading;
+        return true;
+    }
+    /// <summary>
+    /// Only the first terminal phase sticks; later calls return false, and a non-terminal argument
+    /// throws.
+    /// </summary>
+    internal bool Finish(PresentationPhase terminal)
+    {
+        if (terminal is not (PresentationPhase.Closed or PresentationPhase.Disabled or PresentationPhase.Stopped))
+            throw new ArgumentOutOfRangeException(nameof(terminal));
+        if (IsTerminal) return false;
+        Phase = terminal;
+        return true;
+    }
+}
