@@ -22,7 +22,7 @@ internal static class SchemaFloor
             NumberStyles.None, CultureInfo.InvariantCulture, out var value) || value is < 1 or > 1)
             throw new InvalidDataException("Incompatible history schema");
     }
-    internal static void Check(bool record)
+    internal static void Check(bool allowMigration)
     {
         // The legacy checkpoint is read with its own entropy. Either file recording another schema
         // stops startup, and a missing file is skipped.
@@ -30,7 +30,7 @@ internal static class SchemaFloor
         var freeFile = Path.Combine(Local, "MakerWorld Dashboard", "history-free-schema-v1.dpapi");
         Read(freeFile, false);
         // The checkpoint is written only once; an existing file is never overwritten.
-        if (!record || File.Exists(freeFile)) return;
+        if (!allowMigration || File.Exists(freeFile)) return;
         Directory.CreateDirectory(Path.GetDirectoryName(freeFile)!);
         // The file is written to a unique temporary name, flushed to disk, then moved into place,
         // so a crash cannot leave a partial checkpoint. Delete in finally removes the temporary
