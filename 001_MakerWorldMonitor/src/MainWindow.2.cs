@@ -304,12 +304,12 @@ public partial class MainWindow : Window
     private OperationalState CashOperationalState()
     {
         // With no engine, a source reports as still initializing rather than failed.
-        SourceReadSnapshot cash = hiddenEngine?.CashHealth ?? new SourceReadSnapshot(DateTime.MinValue, Ok: false, Recovered: false, Initializing: true);
+        SourceReadSnapshot cash = hiddenEngine?.CashHealth ?? new SourceReadSnapshot(DateTime.MinValue, false, false, true);
         return OperationalStatusPolicy.Source(cash, DateTime.UtcNow, SessionSourceUnavailable, engineAuthenticated && accountDataFile != null && !IdentityConflictPending);
     }
     private OperationalState TransactionsOperationalState()
     {
-        SourceReadSnapshot transactions = hiddenEngine?.TransactionHealth ?? new SourceReadSnapshot(DateTime.MinValue, Ok: false, Recovered: false, Initializing: true);
+        SourceReadSnapshot transactions = hiddenEngine?.TransactionHealth ?? new SourceReadSnapshot(DateTime.MinValue, false, false, true);
         return OperationalStatusPolicy.Source(transactions, DateTime.UtcNow, SessionSourceUnavailable, engineAuthenticated && accountDataFile != null && !IdentityConflictPending, historyCommitFailed || stateWriteBlocked, HistoryIsSynchronizing);
     }
     private OperationalState GlobalOperationalState() => OperationalStatusPolicy.Global(engineConnectionLost || SessionSourceUnavailable, HasFreshTransactionMonitoring(), CashOperationalState(), TransactionsOperationalState());

@@ -204,7 +204,7 @@ public partial class MainWindow
             trayFullscreenItem.Text = pj(WindowState == WindowState.Maximized && !isBorderlessFullscreen ? "Restore Window (with top bar)" : "Maximize (with top bar)");
         if (trayKioskItem is not null)
             trayKioskItem.Text = pj(isBorderlessFullscreen ? "Leave Borderless Fullscreen (F11)" : "Fullscreen - NO bars (F11)");
-        if (trayMonitorsItem is not null) trayMonitorsItem.Text = pj("");
+        if (trayMonitorsItem is not null) trayMonitorsItem.Text = pj("Fullscreen on monitor...");
         if (trayHistoryItem is not null)
         {
             var count = System.Text.RegularExpressions.Regex.Match(trayHistoryItem.Text ?? string.Empty, @"\((\d+)\)\s*$");

@@ -389,6 +389,8 @@ state.NotificationStyle = style;
         private static DateTime RewardToday() => MakerWorldRewardDay.FromUtc(DateTime.UtcNow);
 
         private static DateTime RewardDate(TransactionRecord tx) => TransactionTime.RewardDate(tx);
+        // The reward day when known; null when unknown but possibly inside the last 30 days; else MinValue.
+        private static DateTime? RewardDate(TransactionRecord tx, DateTime today) => TransactionTime.AccountingInstant(tx).HasValue ? RewardDate(tx) : TransactionTime.MayAffectCycle(tx, today.AddDays(-29), today) ? null : DateTime.MinValue;
 
         private static DateTime DisplayTransactionTime(TransactionRecord tx) =>
             TransactionTime.Display(tx.OccurredAt, TransactionTime.AccountingInstant(tx), ObdazoTimeZones.DisplayZone);

@@ -125,7 +125,7 @@ public partial class MainWindow : Window
             if (bitmap.IsDownloading)
             {
                 App.Log($"PROFILE AVATAR: image download started from {uri.Host}");
-                _ = windowTasks.Run("avatar-timeout", async token =>
+                windowTasks.Run("avatar-timeout", async token =>
                 {
                     await Task.Delay(TimeSpan.FromSeconds(20), token);
                     if (token.IsCancellationRequested || shutdownRequested) return;

@@ -442,14 +442,14 @@ public partial class MainWindow : Window
         }
         if (SystemStatusBadge != null)
         {
-            PaintOperationalBadge(SystemStatusBadge, SystemLiveLabel, SystemStatusDot, liveState, systemLine: true);
+            PaintOperationalBadge(SystemStatusBadge, SystemLiveLabel, SystemStatusDot, liveState, system: true);
         }
         // Brushes are reassigned only when the state changes.
         var visualKey = (int)liveState;
         if (lastConnectionVisualKey != visualKey)
         {
-            ConnectionDot.Fill = statusPaint[liveState].fill;
-            CreatorDeskLabel.Foreground = statusPaint[liveState].text;
+            ConnectionDot.Fill = statusPaint[liveState].Dot;
+            CreatorDeskLabel.Foreground = statusPaint[liveState].Label;
             lastConnectionVisualKey = visualKey;
         }
         UpdateSourceStatusBadges();

@@ -1,8 +1,3 @@
-using KoAiHelper;
-using KoAiHelper.Features.FileMd;
-using KoAiHelper.Features.FreePrints;
-using KoAiHelper.LocalApi;
-
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -371,9 +366,9 @@ public partial class MainWindow : Window
                         // beyond what the ledger already holds. Example: the ledger has 2 rows of
                         // a key and the scan has 3, so only the third is added. Nothing existing
                         // is deleted or replaced.
-                        var knownCounts = merged.Values.GroupBy(Key).ToDictionary(g => g.Key, g => g.Count(), StringComparer.Ordinal);
+                        var knownCounts = merged.Values.GroupBy(TransactionIdentity.Key).ToDictionary(g => g.Key, g => g.Count(), StringComparer.Ordinal);
                         var recovered = 0;
-                        foreach (var incomingGroup in pendingFullScan.Values.GroupBy(Key))
+                        foreach (var incomingGroup in pendingFullScan.Values.GroupBy(TransactionIdentity.Key))
                         {
                             var alreadyKnown = knownCounts.GetValueOrDefault(incomingGroup.Key);
                             foreach (var incoming in incomingGroup.Skip(alreadyKnown))
@@ -393,9 +388,9 @@ public partial class MainWindow : Window
                         retained = merged.Count - pendingFullScan.Count;
                         state.Transactions = merged;
                         var mergedExpenses = new Dictionary<string, TransactionRecord>(state.Expenses, StringComparer.Ordinal);
-                        var knownExpenseCounts = mergedExpenses.Values.GroupBy(Key).ToDictionary(g => g.Key, g => g.Count(), StringComparer.Ordinal);
+                        var knownExpenseCounts = mergedExpenses.Values.GroupBy(TransactionIdentity.Key).ToDictionary(g => g.Key, g => g.Count(), StringComparer.Ordinal);
                         var recoveredExpenses = 0;
-                        foreach (var incomingGroup in pendingFullScanExpenses.Values.GroupBy(Key))
+                        foreach (var incomingGroup in pendingFullScanExpenses.Values.GroupBy(TransactionIdentity.Key))
                         {
                             var alreadyKnown = knownExpenseCounts.GetValueOrDefault(incomingGroup.Key);
                             foreach (var incoming in incomingGroup.Skip(alreadyKnown))

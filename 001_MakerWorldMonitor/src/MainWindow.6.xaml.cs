@@ -15,7 +15,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using MakerWorldMonitor.Localization;
 using Microsoft.Win32;
 using Microsoft.Web.WebView2.Core;
 using Brushes = System.Windows.Media.Brushes;

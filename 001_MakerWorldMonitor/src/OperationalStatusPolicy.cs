@@ -11,9 +11,9 @@ public static class OperationalStatusPolicy
         DateTime utcNow,
         bool sessionUnavailable,
         bool ownerVerified,
-        bool blocked,
-        bool synchronizing,
-        bool showRefreshing)
+        bool blocked = false,
+        bool synchronizing = false,
+        bool showRefreshing = false)
     {
         // Offline takes precedence over all syncing causes.
         if (sessionUnavailable || read.Unavailable) return OperationalState.Offline;

@@ -183,7 +183,7 @@ public static class UiMotionLocale
 
 public static class UiNavigationCaption
 {
-    public static (string Main, string Meta) Split(string caption)
+    public static (string Title, string Action) Split(string caption)
     {
         // The separator is five spaces. A limit of 2 keeps any later run of five spaces inside the
         // meta part.
