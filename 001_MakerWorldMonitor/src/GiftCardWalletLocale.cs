@@ -5,6 +5,11 @@ namespace MakerWorldMonitor;
 /// </summary>
 internal static class GiftCardWalletLocale
 {
+    // Slot indices into each language row; slots 11 to 14 have no named caller.
+    internal const int GiftWalletTitle = 0, GiftWalletSubtitle = 1, GiftDisclaimer = 2, GoalEditorTitle = 3,
+        GoalEditorSave = 4, GiftEarnedValue = 5, GiftPointsCost = 6, GiftLeftCaption = 7, GiftNextCaption = 8,
+        GiftNext40Caption = 9, GiftEuroCaption = 10, GoalInvalid = 15;
+
     /// <summary>
     /// Returns the label at a fixed slot index for the given language. Any language whose
     /// normalized key has no row in the table gets the English text for the same index, so every

@@ -103,28 +103,28 @@ public sealed partial class HiddenMakerWorldEngine : IDisposable
             // as records.
             missingIdentitySamplesAgree = observed.Status == CreatorIdentityStatus.Missing && missing == observed;
             missing = observed.Status == CreatorIdentityStatus.Missing ? observed : null;
-            // Available, NoPublicId and Conflict count as credible. Any other status breaks the
+            // Available, Missing and Conflicting count as credible. Any other status breaks the
             // run of matching samples.
-            if (observed.Status is CreatorIdentityStatus.Available or CreatorIdentityStatus.NoPublicId or CreatorIdentityStatus.Conflict)
+            if (observed.Status is CreatorIdentityStatus.Available or CreatorIdentityStatus.Missing or CreatorIdentityStatus.Conflicting)
             {
                 sawCredibleIdentity = true;
                 // A result is returned only when two consecutive credible samples are equal. With
                 // 6 samples 650 ms apart, that gives at most about 3.9 s of waiting.
                 if (stable == observed) { lastCreatorIdentity = observed; stableCreatorIdConflict = observed.BlocksBinding; LogCreatorIdentity(observed, navigation, witness, true); return observed.Id; }
                 // A previously Available sample followed by a different credible one marks the
-                // identity as changing, which ends as Conflict if no pair settles.
+                // identity as changing, which ends as Conflicting if no pair settles.
                 if (stable?.Status == CreatorIdentityStatus.Available && stable != observed) changingIdentity = true;
                 stable = observed;
             }
             else stable = null;
             await Task.Delay(650, probeToken);
         }
-        // Without a settled pair, the outcome is Cancelled if the context moved, Conflict or
-        // NoPublicId if anything credible was seen, and otherwise the last raw sample.
+        // Without a settled pair, the outcome is Cancelled if the context moved, Conflicting or
+        // Missing if anything credible was seen, and otherwise the last raw sample.
         if (!IdentityProbeContextCurrent(navigation, witness, expected))
             observed = new CreatorIdentityObservation(CreatorIdentityStatus.Cancelled, null, null, "none", null, CreatorIdentityDiagnostic.Unspecified, false, false);
         else if (sawCredibleIdentity)
-            observed = new CreatorIdentityObservation(changingIdentity ? CreatorIdentityStatus.Conflict : CreatorIdentityStatus.NoPublicId, null, null, "none", null, CreatorIdentityDiagnostic.Unspecified, false, false);
+            observed = new CreatorIdentityObservation(changingIdentity ? CreatorIdentityStatus.Conflicting : CreatorIdentityStatus.Missing, null, null, "none", null, CreatorIdentityDiagnostic.Unspecified, false, false);
         lastCreatorIdentity = observed;
         // Agreement on a missing identity survives only if no credible identity was ever seen and
         // the final result does not block binding.

@@ -191,7 +191,7 @@ public partial class MainWindow : Window
                     App.Log("ACCOUNT RECOVERY: previous verified generation selected; history read only.");
                 }
             }
-            else if (verified == VerifiedHistoryStore.ReadResult.Missing &&
+            else if (verified == VerifiedHistoryStore.ReadResult.Legacy &&
                      TryReadState(file, out var snapshot))
             {
                 // One-time migration from v3.9.12: a legacy snapshot without a

@@ -307,8 +307,8 @@ public partial class MainWindow : Window
                 VerifiedHistoryStore.ReadResult result = new VerifiedHistoryStore(DataFile)
                     .Read(AuditHash, out _, out ScanAudit? sidecar);
                 if (result == VerifiedHistoryStore.ReadResult.Blocked) return null;
-                // Only Missing falls through to the standalone audit file.
-                if (result != VerifiedHistoryStore.ReadResult.Missing) return sidecar;
+                // Only Legacy falls through to the standalone audit file.
+                if (result != VerifiedHistoryStore.ReadResult.Legacy) return sidecar;
             }
             return File.Exists(AuditFile) ? JsonSerializer.Deserialize<ScanAudit>(File.ReadAllText(AuditFile)) : null;
         }

@@ -2,6 +2,9 @@ namespace MakerWorldMonitor;
 
 internal static class NavigationLocaleV54
 {
+    // Any screen index from 0 to 4 gives the same prompt.
+    internal const int Open = 0;
+
     private static readonly Dictionary<string, string> Prompts = new(StringComparer.OrdinalIgnoreCase)
     {
         ["EN"] = "LEFT ← PREVIOUS     NEXT → RIGHT", ["PL"] = "LEWA ← POPRZEDNI     NASTĘPNY → PRAWA",

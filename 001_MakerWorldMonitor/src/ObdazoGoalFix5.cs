@@ -225,6 +225,10 @@ namespace MakerWorldMonitor
 
     internal static class GoalFix5Locale
     {
+        // Slot indices into each language row; 4 and 5 are read by number.
+        internal const int Clear = 0, NextCaption200 = 1, Next200Caption = 2, GoalSaveFailed = 3, AskClear = 6,
+            AskClearDetail = 7, ConfirmClear = 8, Cancel = 9;
+
         /// <summary>
         /// Unknown languages fall back to English, and an out-of-range key gives an empty string.
         /// Keys are positions, so each language array must keep the same order.

@@ -3,17 +3,17 @@ using System;
 namespace MakerWorldMonitor;
 
 /// <summary>
-/// Phases move Idle to Playing to Fading, and any non-terminal phase may end in exactly one
+/// Phases move Queued to Playing to Fading, and any non-terminal phase may end in exactly one
 /// terminal phase.
 /// </summary>
 internal sealed class PresentationLifetime
 {
     internal PresentationPhase Phase { get; private set; }
     internal bool IsActive => Phase is PresentationPhase.Playing or PresentationPhase.Fading;
-    internal bool IsTerminal => Phase is PresentationPhase.Closed or PresentationPhase.Disabled or PresentationPhase.Stopped;
+    internal bool IsTerminal => Phase is PresentationPhase.Completed or PresentationPhase.Cancelled or PresentationPhase.Skipped;
     internal bool Start()
     {
-        if (Phase != PresentationPhase.Idle) return false;
+        if (Phase != PresentationPhase.Queued) return false;
         Phase = PresentationPhase.Playing;
         return true;
     }
@@ -29,7 +29,7 @@ internal sealed class PresentationLifetime
     /// </summary>
     internal bool Finish(PresentationPhase terminal)
     {
-        if (terminal is not (PresentationPhase.Closed or PresentationPhase.Disabled or PresentationPhase.Stopped))
+        if (terminal is not (PresentationPhase.Completed or PresentationPhase.Cancelled or PresentationPhase.Skipped))
             throw new ArgumentOutOfRangeException(nameof(terminal));
         if (IsTerminal) return false;
         Phase = terminal;

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Text.Json;
 
 namespace MakerWorldMonitor;
@@ -62,5 +63,20 @@ internal static class RewardPresentationSettingsStore
                 + ex.Message);
             return new();
         }
+    }
+
+    /// <summary>
+    /// Written beside the file, then moved over it; a failure throws and leaves the old file.
+    /// </summary>
+    internal static void Save(RewardPresentationSettings settings)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(FilePath)!);
+        var temporary = FilePath + ".tmp";
+        try
+        {
+            File.WriteAllText(temporary, JsonSerializer.Serialize(settings));
+            File.Move(temporary, FilePath, true);
+        }
+        finally { if (File.Exists(temporary)) File.Delete(temporary); }
     }
 }

@@ -217,6 +217,19 @@ public static class UiMotionPreferenceStore
         }
         finally { if (File.Exists(temporary)) File.Delete(temporary); }
     }
+
+    /// <summary>
+    /// A missing or unreadable preference keeps motion on, the runtime's default.
+    /// </summary>
+    public static bool Load(string file)
+    {
+        try
+        {
+            return !File.Exists(file) ||
+                (JsonSerializer.Deserialize<Preference>(File.ReadAllText(file))?.Enabled ?? true);
+        }
+        catch (Exception) { return true; }
+    }
 }
 
 /// <summary>
