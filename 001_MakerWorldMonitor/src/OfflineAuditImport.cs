@@ -35,7 +35,7 @@ internal static class OfflineAuditImport
     {
         // Rows are sorted by Id with ordinal comparison so the same history always serializes and
         // hashes identically.
-        static JsonElement Rows(IEnumerable<TransactionRecord> rows) => JsonSerializer.SerializeToElement(rows.OrderBy(t => t.Id, StringComparer.Ordinal).Select(t => new { id = t.Id, name = t.Name, points = t.Points, kind = t.Kind, raw = t.Raw, t.OriginalTimestamp, occurredAt = t.OccurredAtUtc, t.TimeBasis, proof = t.HistoricalTimeProof }));
+        static JsonElement Rows(IEnumerable<TransactionRecord> rows) => JsonSerializer.SerializeToElement(rows.OrderBy(t => t.Id, StringComparer.Ordinal).Select(t => new { id = t.Id, name = t.Name, points = t.Points, kind = t.Kind, raw = t.Raw, occurredAt = t.OriginalTimestamp, occurredAtUtc = t.OccurredAtUtc, timeBasis = t.TimeBasis, historicalTimeProof = t.HistoricalTimeProof }));
         var r = Rows(records);
         var e = Rows(expenses);
         return JsonSerializer.Serialize(new
