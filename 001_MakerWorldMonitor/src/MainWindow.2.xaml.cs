@@ -77,13 +77,15 @@ public partial class MainWindow
         grid.Children.Add(text);
         var button = skin.Button("", false, 38, false);
         button.MinWidth = 90;
-        void UpdateLabel() => button.Content = SettingsManager.ReducedAnimations ? labels.On : labels.Off;
+        void UpdateLabel() => button.Content = UiMotionRuntime.UserEnabled ? labels.On : labels.Off;
         UpdateLabel();
         Grid.SetColumn(button, 1);
         grid.Children.Add(button);
         button.Click += (s, e) =>
         {
-            SettingsManager.ReducedAnimations = !SettingsManager.ReducedAnimations;
+            // The preference is saved before it applies, so a failed save leaves the switch as shown.
+            UiMotionPreferenceStore.Save(MotionPreferenceFile, !UiMotionRuntime.UserEnabled);
+            UiMotionRuntime.UserEnabled = !UiMotionRuntime.UserEnabled;
             UpdateLabel();
             ApplyModelTabPresentation(false);
             RefreshTabPaint(false);
