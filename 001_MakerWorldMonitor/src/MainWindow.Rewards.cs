@@ -358,6 +358,23 @@ public partial class MainWindow
         }
     }
 
+    /// <summary>
+    /// The general settings' button: the reward settings open once that dialog has closed.
+    /// </summary>
+    private void OpenNotificationsSettings(Window dialog) => AfterModalClosed(dialog, OpenRewardSettings);
+    private void PlayCoinSound()
+    {
+        // Like the milestone sound: silent in night mode, and the blocking beeps play on a pool
+        // thread.
+        if (IsNightModeActive()) return;
+        windowTasks.Run("coin-sound", token => Task.Run(() =>
+        {
+            Console.Beep(988, 60);
+            token.ThrowIfCancellationRequested();
+            Console.Beep(1319, 120);
+        }, token));
+    }
+
     private string MotionPreferenceFile => System.IO.Path.Combine(AppPaths.DataDirectory, "ui-motion-v1.json");
     internal bool UiAnimationsAllowed => IsLoaded && IsVisible && !shutdownRequested && !presentationStopped && UiMotionRuntime.Allowed;
     private void InitializeSmoothNavigation()

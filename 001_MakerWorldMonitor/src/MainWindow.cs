@@ -318,7 +318,7 @@ public partial class MainWindow
         // settings window on top.
         audit.Click += async (_, __) => { dialog.Close(); await ReloadHistoryFromVisibleObdazoAsync(); };
         var notifications = ThemedSettingsButton(CurrencyLabel("notifications"), accentBorder, dark, foreground, 40, skin.HoverBackground, skin.HoverBorder);
-        notifications.Click += (_, __) => { dialog.Close(); OpenNotificationsSettings(); };
+        notifications.Click += (_, __) => { OpenNotificationsSettings(dialog); dialog.Close(); };
         root.Children.Add(Section(CurrencyLabel("advanced"), new UIElement[]
         { Wrapped(CurrencyLabel("audit_help"), new Thickness(0, 0, 0, 12)), audit, notifications }));
         // The dashboard dim is removed however the dialog closes, including the close button and
