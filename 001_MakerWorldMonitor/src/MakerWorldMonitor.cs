@@ -231,63 +231,8 @@ internal static class StaleDomRecoveryPolicy
         return 1600 + retry * 550;
     }
 }
-internal readonly record struct StartupSnapshot(
-    bool Authenticated, bool AccountVerified, bool VerifiedHistory, bool TransactionsReady,
-    bool ConnectivityUnavailable, bool StorageBlocked, string ScanPhase, bool VerifyingCheckpoint);
-internal static class StartupOutcomePolicy
-{
-    internal static StartupOutcome Evaluate(StartupSnapshot state, TimeSpan elapsed)
-    {
-        // Blocked storage outranks every other state, and connectivity loss outranks session and
-        // account checks.
-        if (state.StorageBlocked) return StartupOutcome.StorageBlocked;
-        if (state.ConnectivityUnavailable)
-            return state.VerifiedHistory && elapsed >= TimeSpan.FromSeconds(30)
-                ? StartupOutcome.OfflineWithVerifiedHistory : StartupOutcome.ConnectivityUnavailable;
-        if (!state.Authenticated) return StartupOutcome.VerifyingSession;
-        if (!state.AccountVerified) return StartupOutcome.VerifyingOwner;
-        if (state.ScanPhase is "start" or "progress" or "incomplete" or "resume" or "verify_progress" or "retry_wait")
-            return state.VerifyingCheckpoint || state.ScanPhase == "verify_progress"
-                ? StartupOutcome.ValidatingCheckpoint
-                : state.VerifiedHistory ? StartupOutcome.RescanInProgress : StartupOutcome.InitialScanInProgress;
-        if (state.TransactionsReady) return StartupOutcome.TransactionsReady;
-        // With no live data, saved verified history is shown only after 120 seconds; until then
-        // the app keeps waiting.
-        return StartupReadinessPolicy.CanShowSavedSnapshot(elapsed, state.VerifiedHistory, live: false)
-            ? StartupOutcome.RestoringVerifiedHistory : StartupOutcome.WaitingForData;
-    }
-    internal static bool IsScan(StartupOutcome outcome) => outcome is
-        StartupOutcome.ValidatingCheckpoint or StartupOutcome.RescanInProgress or StartupOutcome.InitialScanInProgress;
-    internal static bool CanReveal(StartupOutcome outcome) => IsScan(outcome) || outcome is
-        StartupOutcome.RestoringVerifiedHistory or StartupOutcome.TransactionsReady or StartupOutcome.OfflineWithVerifiedHistory or StartupOutcome.StorageBlocked;
-}
 public static class StartupPresentationPolicy
 {
     public static bool RetainSavedSnapshot(bool usingSavedSnapshot, OperationalState actualState)
         => usingSavedSnapshot && actualState is not OperationalState.Live;
-}
-internal static class StartupReadinessPolicy
-{
-    internal static bool IsRecentSessionRead(DateTime read, DateTime utcNow)
-    {
-        if (read == DateTime.MinValue) return false;
-        if (utcNow.Kind != DateTimeKind.Utc) throw new ArgumentException("UTC clock required", nameof(utcNow));
-        var utc = read.Kind == DateTimeKind.Utc ? read : read.ToUniversalTime();
-        var age = utcNow - utc;
-        // A read time in the future, or 12 minutes old or older, does not count as recent.
-        return age >= TimeSpan.Zero && age < TimeSpan.FromMinutes(12);
-    }
-    internal static bool CanShowSavedSnapshot(TimeSpan elapsed, bool verifiedSnapshot, bool live)
-        => verifiedSnapshot && !live && elapsed >= TimeSpan.FromSeconds(120);
-    internal static DateTime LastVerifiedSyncUtc(DateTime currentSessionRead, ScanAudit? audit)
-    {
-        // The current session's read wins; otherwise the audit's last live update, then its
-        // completion time, is used.
-        if (currentSessionRead != DateTime.MinValue) return currentSessionRead.ToUniversalTime();
-        var utc = audit?.LastLiveUpdateUtc is { } live && live != DateTime.MinValue
-            ? live : audit?.CompletedAtUtc ?? DateTime.MinValue;
-        // An Unspecified kind is taken as already UTC rather than converted from local time.
-        return utc.Kind switch { DateTimeKind.Utc => utc, DateTimeKind.Local => utc.ToUniversalTime(),
-            _ => DateTime.SpecifyKind(utc, DateTimeKind.Utc) };
-    }
 }
