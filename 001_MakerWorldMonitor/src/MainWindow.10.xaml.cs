@@ -64,6 +64,7 @@ public partial class MainWindow : Window
             ["TotalExpenseCountLabel"] = new[] { "TOTAL EXPENSE TRANSACTIONS", "AUSGABEN GESAMT", "LICZBA WYDATKÓW" },
             ["TotalExpensePointsLabel"] = new[] { "TOTAL POINTS SPENT", "PUNKTE AUSGEGEBEN", "SUMA WYDANYCH PUNKTÓW" },
             ["ColorThemeLabel"] = new[] { "COLOR THEME", "FARBTHEMA", "MOTYW" },
+            ["NightModeLabel"] = new[] { "NIGHT MODE", "NACHTMODUS", "TRYB NOCNY" },
             ["SelectColorThemeLabel"] = new[] { "SELECT COLOR THEME", "FARBTHEMA WÄHLEN", "WYBIERZ MOTYW" },
             ["SystemLiveLabel"] = new[] { "SYSTEM LIVE", "SYSTEM AKTIV", "SYSTEM AKTYWNY" },
             ["MakerWorldPointsLabel"] = new[] { "MAKERWORLD POINTS", "MAKERWORLD PUNKTE", "PUNKTY MAKERWORLD" },

@@ -291,9 +291,9 @@ public partial class MainWindow
         ResetGoalEditorForAccount();
         pendingNotifications.Clear();
         activeNotification?.Close();
-        // Theme, language and notification style survive the switch; all account data starts
-        // empty.
-        state = new MonitorState { Theme = state.Theme, Language = state.Language, NotificationStyle = state.NotificationStyle };
+        // Theme, language, notification style and night mode survive the switch; all account
+        // data starts empty.
+        state = new MonitorState { Theme = state.Theme, Language = state.Language, NotificationStyle = state.NotificationStyle, NightMode = state.NightMode };
         RefreshTrayHistoryState();
         creatorName = "CREATOR";
         ResetCreatorIdentity();

@@ -242,7 +242,7 @@ public partial class MainWindow : Window
         {
             // A brand-new creator must not inherit the previous account's ledger,
             // costs, presentation state or backup context.
-            state = new MonitorState { Theme = state.Theme, Language = state.Language };
+            state = new MonitorState { Theme = state.Theme, Language = state.Language, NightMode = state.NightMode };
             followers = likes = boosts = prints = downloads = 0;
             points = 0;
             // Cash and balance are marked stale so zeros are not presented as live values.

@@ -18,6 +18,11 @@ internal sealed class MonitorState
     public string Theme { get; set; } = "AMBER";
     public string Language { get; set; } = ObdazoLocale.SystemLanguage();
     public string NotificationStyle { get; set; } = "DASHBOARD";
+
+    /// <summary>
+    /// The night mode chosen by hand; null leaves it to the evening schedule.
+    /// </summary>
+    public bool? NightMode { get; set; }
     public List<NotificationHistoryEntry> NotificationHistory { get; set; } = [];
 
     /// <summary>
