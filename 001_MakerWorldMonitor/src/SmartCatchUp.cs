@@ -52,6 +52,39 @@ internal sealed class CatchUpCheckpoint
         finally { try { File.Delete(temp); } catch (IOException) { } catch (UnauthorizedAccessException) { } }
     }
 
+    /// <summary>
+    /// Reads back what Save wrote: the digest line must match the payload, the anchor must be
+    /// this scan's, and the pages must run 1..n within the bounds. A stage that fails is discarded;
+    /// a missing or unreadable file gives an empty list.
+    /// </summary>
+    internal List<CatchUpPage> Load(CatchUpAnchor anchor)
+    {
+        byte[] data;
+        try
+        {
+            using FileStream stream = new(path, FileMode.Open, FileAccess.Read, FileShare.Read);
+            // An oversized stage is left unread and discarded below.
+            data = stream.Length > MaxBytes ? [] : new byte[stream.Length];
+            stream.ReadExactly(data);
+        }
+        catch (Exception exception) when (exception is IOException or UnauthorizedAccessException) { return []; }
+        try
+        {
+            byte[] payload = data.Length > 65 && data[64] == (byte)'\n' ? data[65..] : [];
+            Payload? stage = payload.Length > 0
+                && Encoding.ASCII.GetString(data, 0, 64) == Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(payload))
+                ? JsonSerializer.Deserialize<Payload>(payload) : null;
+            if (stage?.Pages is { } pages && stage.Anchor == anchor && pages.Count is > 0 and <= MaxPages
+                && pages.Select((page, index) => page is not null && page.Number == index + 1
+                    && page.RowsJson is not null && page.Signature is not null
+                    && Encoding.UTF8.GetByteCount(page.RowsJson) <= CatchUpPage.MaxBytes).All(ok => ok))
+                return pages;
+        }
+        catch (JsonException) { }
+        Discard();
+        return [];
+    }
+
     internal void Discard()
     {
         try { File.Delete(path); } catch (IOException) { } catch (UnauthorizedAccessException) { }
