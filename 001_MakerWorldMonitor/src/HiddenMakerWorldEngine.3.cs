@@ -144,6 +144,13 @@ public sealed partial class HiddenMakerWorldEngine : IDisposable
         return !disposed && !shutdownStarted && !cts.IsCancellationRequested && authenticated && privateSessionVerified && identityNavigationReady && navigation == identityNavigationEpoch && witness == ownerWitnessEpoch && SameOwnerProfile(expected, profileUrl) && SameOwnerProfile(expected, web?.Source?.ToString());
     }
 
+    bool PrivateSessionStillCurrent(long navigation, long witness, string? owner)
+    {
+        // The private points page's twin of the check above: the same session, epochs and owner,
+        // with the browser still on the private points page.
+        return !disposed && !shutdownStarted && !cts.IsCancellationRequested && authenticated && privateSessionVerified && !identityConflictPending() && navigation == identityNavigationEpoch && witness == ownerWitnessEpoch && SameOwnerProfile(owner, profileUrl) && IsPrivatePointsPage(web?.Source);
+    }
+
     void LogCreatorIdentity(CreatorIdentityObservation value, long navigation, long witness, bool samplesAgree)
     {
         App.Log($"ACCOUNT IDENTITY FIX49: status={value.Status}; diagnostic={value.Diagnostic}; routeBound={value.RouteBound}; documentFresh={value.FreshDocument}; source={value.Source}; kind={value.Kind ?? "none"}; " +

@@ -409,11 +409,7 @@ public sealed partial class HiddenMakerWorldEngine : IDisposable
             }
             else
             {
-                dataJson = await ExecuteJsonAsync(
-                    "JSON.stringify((()=>{try{const e=document.getElementById('__NEXT_DATA__');" +
-                    "if(!e)return null;const o=JSON.parse(e.textContent||'null');" +
-                    "return o?.props?.pageProps?.statisticalData?.dateList" +
-                    "?{pageProps:o.props.pageProps}:null}catch{return null}})())");
+                dataJson = await ExecuteJsonAsync(AnalyticsDataScript);
             }
             token.ThrowIfCancellationRequested();
             if (!string.IsNullOrWhiteSpace(dataJson) &&
@@ -673,7 +669,7 @@ public sealed partial class HiddenMakerWorldEngine : IDisposable
         activePrivateRead = "transactions";
         try
         {
-            await ReadTransactionsTodayAsync(token);
+            await RunPipelineAsync(token);
         }
         finally
         {

@@ -163,7 +163,7 @@ namespace MakerWorldMonitor
             }
         }
 
-        private async Task<(string? Json, bool ProfileReady)?> ScrapeProfileAsync()
+        private async Task<(string? Json, bool Exact)?> ScrapeProfileAsync()
         {
             Uri? currentSource = web?.Source;
             // Profile statistics are read only when the page shown belongs to the same creator as
@@ -598,14 +598,5 @@ namespace MakerWorldMonitor
                 await Task.Delay(1250, token);
             }
         }
-
-        private readonly partial record struct AccountRead(
-            bool Authenticated,
-            decimal Balance,
-            bool BalanceVisible,
-            bool SecurityBlock,
-            bool Unavailable,
-            decimal? CashBalance,
-            decimal? PendingCashBalance);
     }
 }

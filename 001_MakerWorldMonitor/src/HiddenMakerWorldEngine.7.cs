@@ -8,11 +8,11 @@ namespace MakerWorldMonitor
         private readonly partial record struct AccountRead(bool Authenticated, decimal TotalPoints, bool BalanceFound, bool Unavailable, bool SecurityBlock, decimal? Regular = null, decimal? Exclusive = null)
         {
             /// <summary>
-            /// Found balances serialize as JSON with totalPoints, regular and exclusive, where
+            /// Found balances serialize as JSON with totalPoints, regularPoints and balanceExclusivePoints, where
             /// unset splits become null; otherwise only balanceStale true is sent.
             /// </summary>
             public string BalanceMessage => BalanceFound
-                ? JsonSerializer.Serialize(new { totalPoints = TotalPoints, regular = Regular, exclusive = Exclusive })
+                ? JsonSerializer.Serialize(new { totalPoints = TotalPoints, regularPoints = Regular, balanceExclusivePoints = Exclusive })
                 : "{\"balanceStale\":true}";
         }
     }

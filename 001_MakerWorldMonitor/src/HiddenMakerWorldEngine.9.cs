@@ -14,7 +14,7 @@ namespace MakerWorldMonitor;
 
 public sealed partial class HiddenMakerWorldEngine : IDisposable
 {
-    async Task RefreshAnalyticsAsync(CancellationToken token)
+    async Task RunAnalyticsAsync(CancellationToken token)
     {
         token.ThrowIfCancellationRequested();
         // Skips without touching the schedule while signed out, during an identity conflict,
@@ -37,7 +37,7 @@ public sealed partial class HiddenMakerWorldEngine : IDisposable
         }
     }
 
-    async Task<AccountRead> ReadAccountAsync()
+    async Task<AccountRead> ScrapePrivateAccountAsync()
     {
         string json = await ExecuteJsonAsync(PrivateAccountScript);
         // An empty script result is reported as unavailable and unauthenticated, the same shape as

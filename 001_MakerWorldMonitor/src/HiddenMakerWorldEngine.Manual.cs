@@ -53,7 +53,6 @@ public sealed partial class HiddenMakerWorldEngine : IDisposable
             App.Log("ACCOUNT BINDING FIX35: owner menu observation ignored (" + observationError.GetType().Name + ")");
         }
     }
-    public Task StartAsync() => AuthenticateAndStartAsync(cts.Token);
 
     private async Task AuthenticateAndStartAsync(CancellationToken token)
     {
