@@ -22,6 +22,10 @@ internal static class CurrencyDisplayFix22
     internal static double Rate { get; private set; } = 1d;
     private static Preference saved = new();
 
+    // The code a settings change fetches before selecting it; its rate is stored like the
+    // selected code's.
+    private static string? prefetchCode;
+
     private sealed class Preference
     {
         public string Currency { get; set; } = "USD";
@@ -124,6 +128,23 @@ internal static class CurrencyDisplayFix22
         finally { RefreshGate.Release(); }
     }
 
+    /// <summary>
+    /// Fetches the rate of a code that is not selected yet, so a change of currency happens only
+    /// once its rate is in hand: the rate is stored for the code, and Select then restores it.
+    /// Returns null when both providers fail or are rejected; the selection is never changed here.
+    /// </summary>
+    internal static async Task<double?> RefreshAsync(string code, CancellationToken token)
+    {
+        lock (Gate) prefetchCode = code;
+        try
+        {
+            if (!await TryFetchFrankfurterAsync(code, token).ConfigureAwait(false) &&
+                !await TryFetchOpenErApiAsync(code, token).ConfigureAwait(false)) return null;
+            lock (Gate) return saved.Quote == code ? saved.Rate : null;
+        }
+        finally { lock (Gate) prefetchCode = null; }
+    }
+
     private static async Task<bool> TryFetchFrankfurterAsync(string code, CancellationToken token)
     {
         try
@@ -218,10 +239,9 @@ internal static class CurrencyDisplayFix22
         lock (Gate)
         {
             // The user may have switched currency while the request was running; a rate for the
-            // old code is dropped.
-            if (code != Selected) return false;
-            Rate = value;
-            RateDate = date;
+            // old code is dropped, unless a settings change is fetching it ahead of selecting it.
+            if (code != Selected && code != prefetchCode) return false;
+            if (code == Selected) { Rate = value; RateDate = date; }
             saved.Quote = code;
             saved.Rate = value;
             saved.Date = date;

@@ -282,7 +282,7 @@ public partial class MainWindow
                 if (currencyChoice != "USD" &&
                     await CurrencyDisplayFix22.RefreshAsync(currencyChoice, CancellationToken.None) is null)
                 { status.Text = "—"; return; }
-                CurrencyDisplayFix22.Select(currencyChoice); App.QueueSave();
+                CurrencyDisplayFix22.Select(currencyChoice);
                 // Resetting the check time means the hourly refresh does not refetch the rate that
                 // was just loaded.
                 currencyLastCheckUtc = DateTime.UtcNow;
@@ -325,6 +325,19 @@ public partial class MainWindow
         // Apply.
         dialog.Closed += (_, __) => HideDashboardWindowDim();
         ShowWithDashboardDim(dialog);
+
+        // A card in the style of the reward settings' groups: an accent heading over its rows.
+        Border Section(string title, UIElement[] children)
+        {
+            var stack = new StackPanel();
+            stack.Children.Add(new TextBlock { Text = title, FontSize = 11, Foreground = accent, FontWeight = FontWeights.Bold,
+                Margin = new Thickness(3, 0, 3, 9), TextWrapping = TextWrapping.Wrap });
+            foreach (UIElement child in children) stack.Children.Add(child);
+            return new Border { Background = surface, BorderBrush = accentBorder, BorderThickness = new Thickness(1),
+                CornerRadius = new CornerRadius(16), Padding = new Thickness(18, 14, 18, 14), Margin = new Thickness(0, 0, 0, 14), Child = stack };
+        }
+        TextBlock Wrapped(string text, Thickness margin) =>
+            new() { Text = text, Foreground = secondary, FontSize = 12, TextWrapping = TextWrapping.Wrap, Margin = margin };
     }
 
     /// <summary>

@@ -60,6 +60,11 @@ internal sealed class MonitorState
     public decimal? RegularPoints { get; set; }
     public decimal? BalanceExclusivePoints { get; set; }
     public decimal CashUsd { get; set; }
+
+    /// <summary>
+    /// The exclusive points the cash page reported with CashUsd; null until one read did.
+    /// </summary>
+    public decimal? ExclusivePoints { get; set; }
     public bool CashSourceVerified { get; set; }
     public int CachedDownloads { get; set; }
     public int CachedPrints { get; set; }
