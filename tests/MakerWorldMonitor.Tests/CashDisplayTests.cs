@@ -10,7 +10,10 @@ namespace MakerWorldMonitor.Tests;
 // folder.
 public sealed class CashDisplayTests
 {
-    static CashDisplayTests() =>
+    // Set once as the test assembly loads, so every test and every updater run sees the same
+    // temporary data folder, whatever order the tests run in.
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void UseTemporaryDataFolder() =>
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory("currency-").FullName);
 
     private static readonly string Yesterday = DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
