@@ -26,68 +26,61 @@ public sealed partial class HiddenMakerWorldEngine : IDisposable
         // Every page's staging batch is built while it is verified, and staging restarts only once
         // all pages have passed, so a page that fails verification never follows a new "start".
         var staged = new List<string>();
-        try
+        for (var page = 1; page <= checkpoint.Pages.Count; page++)
         {
-            for (var page = 1; page <= checkpoint.Pages.Count; page++)
+            var saved = checkpoint.Pages[page - 1];
+            if (page > 1)
             {
-                var saved = checkpoint.Pages[page - 1];
-                if (page > 1)
+                if (!await AdvanceTransactionPageAsync(page - 1, checkpoint.Pages[page - 2].Signature, token, 3))
                 {
-                    if (!await AdvanceTransactionPageAsync(page - 1, checkpoint.Pages[page - 2].Signature, token, 3))
-                    {
-                        App.Log($"FIRST SCAN CHECKPOINT REPLAY: page {page} did not load after {page - 1}; checkpoint kept.");
-                        return CheckpointReplayOutcome.Unavailable;
-                    }
-                    await Task.Delay(850, token);
-                }
-                var (rows, signature) = await ReadReplayPageAsync(page, seenBatchSignatures, token);
-                // A page read after a sign-in or zone change belongs to no saved scan.
-                if (rows == null || !sameScanOwner() || !SameTimeRules(scannedZone, ObdazoTimeZones.TransactionZone))
-                    return CheckpointReplayOutcome.Unavailable;
-                // The saved rows were normalized with the same maps in the same page order, so an
-                // unchanged page gives the same ids again.
-                try
-                {
-                    TransactionIdentity.NormalizePage(rows, freshDisplayedContentGroups, knownContentGroups, freshContentOpaqueOccurrences);
-                    TransactionTime.Capture(rows, scannedZone);
-                }
-                catch (InvalidOperationException ex)
-                {
-                    App.Log($"TRANSACTION IDENTITY AMBIGUOUS: {ex.Message}; checkpoint replay withheld at page {page}");
+                    App.Log($"FIRST SCAN CHECKPOINT REPLAY: page {page} did not load after {page - 1}; checkpoint kept.");
                     return CheckpointReplayOutcome.Unavailable;
                 }
-                var transactionsJson = rows.ToJsonString();
-                if (signature != saved.Signature ||
-                    transactionsJson != saved.TransactionsJson && !TransactionIdentity.SamePageRepresentation(saved.TransactionsJson, transactionsJson))
-                {
-                    App.Log($"FIRST SCAN CHECKPOINT REPLAY MISMATCH: page {page} of {checkpoint.Pages.Count} differs from the saved page.");
-                    return page == 1 ? CheckpointReplayOutcome.Shifted : CheckpointReplayOutcome.Stale;
-                }
-                JsonArray earnedOnly, spendings;
-                try { earnedOnly = EarnedOnly(rows); spendings = SpendingOnly(rows); }
-                catch (InvalidOperationException ex)
-                {
-                    App.Log($"FIX38 CHECKPOINT EVIDENCE INVALID: {ex.Message}");
-                    return CheckpointReplayOutcome.Unavailable;
-                }
-                foreach (var item in rows)
-                {
-                    var id = item?["id"]?.GetValue<string>() ?? "";
-                    var negative = item is not null && item["points"] is { } points && points.GetValue<double>() < 0;
-                    if (!(negative ? freshScanExpenses : freshScanPositive).Add(id))
-                    {
-                        App.Log("FRESH SCAN ID COLLISION: refusing saved checkpoint");
-                        return CheckpointReplayOutcome.Stale;
-                    }
-                }
-                seenBatchSignatures.Add(signature);
-                staged.Add($"{{\"transactions\":{earnedOnly.ToJsonString()},\"expenses\":{spendings.ToJsonString()},\"historyScan\":\"progress\",\"importPage\":{page},\"importTotalPages\":{checkpoint.TotalPageHint},\"historyUnique\":{freshScanPositive.Count},\"importComplete\":false,\"dataReady\":true}}");
-                applyTransactions($"{{\"transactions\":[],\"historyScan\":\"verify_progress\",\"checkpointVerifiedPages\":{page},\"importComplete\":false}}");
+                await Task.Delay(850, token);
             }
-        }
-        catch (OperationCanceledException) when (token.IsCancellationRequested)
-        {
-            return CheckpointReplayOutcome.Unavailable;
+            var (rows, signature) = await ReadReplayPageAsync(page, seenBatchSignatures, token);
+            // A page read after a sign-in or zone change belongs to no saved scan.
+            if (rows == null || !sameScanOwner() || !SameTimeRules(scannedZone, ObdazoTimeZones.TransactionZone))
+                return CheckpointReplayOutcome.Unavailable;
+            // The saved rows were normalized with the same maps in the same page order, so an
+            // unchanged page gives the same ids again.
+            try
+            {
+                TransactionIdentity.NormalizePage(rows, freshDisplayedContentGroups, knownContentGroups, freshContentOpaqueOccurrences);
+                TransactionTime.Capture(rows, scannedZone);
+            }
+            catch (InvalidOperationException ex)
+            {
+                App.Log($"TRANSACTION IDENTITY AMBIGUOUS: {ex.Message}; checkpoint replay withheld at page {page}");
+                return CheckpointReplayOutcome.Unavailable;
+            }
+            var transactionsJson = rows.ToJsonString();
+            if (signature != saved.Signature ||
+                transactionsJson != saved.TransactionsJson && !TransactionIdentity.SamePageRepresentation(saved.TransactionsJson, transactionsJson))
+            {
+                App.Log($"FIRST SCAN CHECKPOINT REPLAY MISMATCH: page {page} of {checkpoint.Pages.Count} differs from the saved page.");
+                return page == 1 ? CheckpointReplayOutcome.Shifted : CheckpointReplayOutcome.Stale;
+            }
+            JsonArray earnedOnly, spendings;
+            try { earnedOnly = EarnedOnly(rows); spendings = SpendingOnly(rows); }
+            catch (InvalidOperationException ex)
+            {
+                App.Log($"FIX38 CHECKPOINT EVIDENCE INVALID: {ex.Message}");
+                return CheckpointReplayOutcome.Unavailable;
+            }
+            foreach (var item in rows)
+            {
+                var id = item?["id"]?.GetValue<string>() ?? "";
+                var negative = item is not null && item["points"] is { } points && points.GetValue<double>() < 0;
+                if (!(negative ? freshScanExpenses : freshScanPositive).Add(id))
+                {
+                    App.Log("FRESH SCAN ID COLLISION: refusing saved checkpoint");
+                    return CheckpointReplayOutcome.Stale;
+                }
+            }
+            seenBatchSignatures.Add(signature);
+            staged.Add($"{{\"transactions\":{earnedOnly.ToJsonString()},\"expenses\":{spendings.ToJsonString()},\"historyScan\":\"progress\",\"importPage\":{page},\"importTotalPages\":{checkpoint.TotalPageHint},\"historyUnique\":{freshScanPositive.Count},\"importComplete\":false,\"dataReady\":true}}");
+            applyTransactions($"{{\"transactions\":[],\"historyScan\":\"verify_progress\",\"checkpointVerifiedPages\":{page},\"importComplete\":false}}");
         }
 
         applyTransactions("{\"transactions\":[],\"historyScan\":\"start\",\"importPage\":0,\"importTotalPages\":0,\"importComplete\":false}");

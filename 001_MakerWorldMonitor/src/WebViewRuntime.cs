@@ -19,7 +19,7 @@ internal static class WebViewRuntime
     }
 
     internal static Task<CoreWebView2Environment> OpenAsync(string userDataFolder, CancellationToken token) =>
-        CoreWebView2Environment.CreateAsync(null, userDataFolder).WaitAsync(token);
+        CoreWebView2Environment.CreateAsync(null, userDataFolder).WaitAsync(StartupLimit, token);
 
     /// <summary>
     /// A missing or broken runtime: not found, or a file, path or module that could not be
