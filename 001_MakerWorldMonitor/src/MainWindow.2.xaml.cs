@@ -234,7 +234,7 @@ public partial class MainWindow
         {
             var screen = screens[i];
             int index = i;
-            var suffix = screen.Primary ? $" ({L("Primary monitor", "主显示器", "ข้อ閰⑥桍▤嵎兜")})" : "";
+            var suffix = screen.Primary ? $" ({L("Primary monitor")})" : "";
             var item = new WinForms.ToolStripMenuItem(
                 $"{F("Monitor {0}", i + 1)}{suffix} — {screen.Bounds.Width}×{screen.Bounds.Height}")
             {
