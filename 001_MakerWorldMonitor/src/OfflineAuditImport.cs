@@ -21,7 +21,8 @@ internal static class OfflineAuditImport
         // rejected rather than parsed partially.
         if (stream.ReadByte() != -1)
             throw new IOException("Audit import changed while reading");
-        return JsonDocument.Parse(payload);
+        // The window's export writes a UTF-8 byte-order mark, which the parser does not skip.
+        return JsonDocument.Parse(payload.AsMemory(payload.AsSpan().StartsWith("\uFEFF"u8) ? 3 : 0));
     }
     /// <summary>
     /// The hash covers the same account and row arrays that Export writes, so any edit to a row,

@@ -16,7 +16,7 @@ public sealed class OfflineAuditImportTests : IDisposable
         DateTime nine = new(2026, 3, 1, 9, 0, 0, DateTimeKind.Utc);
         var full = State(Row("r1", 120), Row("r2", 8, nine), Row("r3", 3), Row("e1", -50));
         string file = Path.Combine(folder, "audit.json"), dataFile = Path.Combine(folder, "data-v08.json");
-        File.WriteAllText(file, OfflineAuditImport.Export(full.CreatorName, [.. full.Transactions.Values], [.. full.Expenses.Values]));
+        File.WriteAllText(file, OfflineAuditImport.Export(full.CreatorName, [.. full.Transactions.Values], [.. full.Expenses.Values]), System.Text.Encoding.UTF8);
         var state = State(Row("r1", 120), Row("r3", 3));
         using var document = OfflineAuditImport.ReadDocument(file);
 
