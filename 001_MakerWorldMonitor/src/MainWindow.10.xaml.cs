@@ -138,8 +138,8 @@ public partial class MainWindow : Window
     /// <summary>
     /// Gift card wallet strings come from their own locale table keyed by an int, not from Labels.
     /// </summary>
-    private string WGT(int key) => GiftCardWalletLocale.Text(language, key);
-    private string FormatPoints(decimal value) => FormatSummaryPoints(value);
+    private string GiftCardText(int key) => GiftCardWalletLocale.Text(language, key);
+    private string SummaryPoints(decimal value) => FormatSummaryPoints(value);
     /// <summary>
     /// Runs one deferred refresh for whichever screen is showing, so hidden screens are not
     /// recomputed.
@@ -186,7 +186,7 @@ public partial class MainWindow : Window
     /// <summary>
     /// Tray strings use their own locale lookup keyed by the English text.
     /// </summary>
-    private string pj(string en) => ObdazoLocale.TrayText(language, en);
+    private string TrayText(string en) => ObdazoLocale.TrayText(language, en);
 
     /// <summary>
     /// Startup order: subscribe to system events, restore or recover local state, start the splash

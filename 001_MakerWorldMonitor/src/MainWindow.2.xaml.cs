@@ -200,28 +200,28 @@ public partial class MainWindow
     {
         if (trayMenu is null) return;
         if (traySupportItem is not null) traySupportItem.Text = ObdazoLocale.VoluntarySupport(language);
-        trayMenu.Items[0].Text = pj("Open Dashboard");
-        trayMenu.Items[1].Text = pj("Hide to Tray");
+        trayMenu.Items[0].Text = TrayText("Open Dashboard");
+        trayMenu.Items[1].Text = TrayText("Hide to Tray");
         if (trayFullscreenItem is not null)
-            trayFullscreenItem.Text = pj(WindowState == WindowState.Maximized && !isBorderlessFullscreen ? "Restore Window (with top bar)" : "Maximize (with top bar)");
+            trayFullscreenItem.Text = TrayText(WindowState == WindowState.Maximized && !isBorderlessFullscreen ? "Restore Window (with top bar)" : "Maximize (with top bar)");
         if (trayKioskItem is not null)
-            trayKioskItem.Text = pj(isBorderlessFullscreen ? "Leave Borderless Fullscreen (F11)" : "Fullscreen - NO bars (F11)");
-        if (trayMonitorsItem is not null) trayMonitorsItem.Text = pj("Fullscreen on monitor...");
+            trayKioskItem.Text = TrayText(isBorderlessFullscreen ? "Leave Borderless Fullscreen (F11)" : "Fullscreen - NO bars (F11)");
+        if (trayMonitorsItem is not null) trayMonitorsItem.Text = TrayText("Fullscreen on monitor...");
         if (trayHistoryItem is not null)
         {
             var count = System.Text.RegularExpressions.Regex.Match(trayHistoryItem.Text ?? string.Empty, @"\((\d+)\)\s*$");
-            trayHistoryItem.Text = pj("Notification History") + (count.Success ? " (" + count.Groups[1].Value + ")" : " (0)");
+            trayHistoryItem.Text = TrayText("Notification History") + (count.Success ? " (" + count.Groups[1].Value + ")" : " (0)");
         }
-        if (trayStyledItem?.OwnerItem is WinForms.ToolStripMenuItem styleMenu) styleMenu.Text = pj("Notification Style");
-        if (trayStyledItem is not null) trayStyledItem.Text = pj("Dashboard Theme (default)");
-        if (trayNativeItem is not null) trayNativeItem.Text = pj("Windows Native");
+        if (trayStyledItem?.OwnerItem is WinForms.ToolStripMenuItem styleMenu) styleMenu.Text = TrayText("Notification Style");
+        if (trayStyledItem is not null) trayStyledItem.Text = TrayText("Dashboard Theme (default)");
+        if (trayNativeItem is not null) trayNativeItem.Text = TrayText("Windows Native");
         if (trayPointsAnimationTestItem is not null) trayPointsAnimationTestItem.Text = ObdazoRewardMenuText(language);
         if (trayRewardSettingsItem is not null) trayRewardSettingsItem.Text = RewardSettingsDialog.Label(language, "title") + "...";
         for (int i = 0; i < trayMenu.Items.Count; i++)
         {
             var item = trayMenu.Items[i];
-            if (item.Text == "Test Notification" || item.Tag as string == "GW_TEST") { item.Text = pj("Test Notification"); item.Tag = "GW_TEST"; }
-            if (item.Text == "Exit Application" || item.Tag as string == "GW_EXIT") { item.Text = pj("Exit Application"); item.Tag = "GW_EXIT"; }
+            if (item.Text == "Test Notification" || item.Tag as string == "GW_TEST") { item.Text = TrayText("Test Notification"); item.Tag = "GW_TEST"; }
+            if (item.Text == "Exit Application" || item.Tag as string == "GW_EXIT") { item.Text = TrayText("Exit Application"); item.Tag = "GW_EXIT"; }
         }
     }
 

@@ -186,7 +186,7 @@ public static class UiNavigationCaption
     public static (string Title, string Action) Split(string caption)
     {
         // The separator is five spaces. A limit of 2 keeps any later run of five spaces inside the
-        // meta part.
+        // action part.
         var parts = caption.Split(
             "     ", 2, StringSplitOptions.TrimEntries);
         // Both parts must be non-blank after trimming, otherwise the caption is rejected.
