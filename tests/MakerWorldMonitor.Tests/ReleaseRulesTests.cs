@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Security.Cryptography;
 using System.Text.Json;
 using MakerWorldMonitor.Release;
@@ -66,4 +67,17 @@ public sealed class ReleaseRulesTests : IDisposable
 
     [Fact]
     public void SchemaFloorWithoutCheckpointFilesPasses() => SchemaFloor.Check(allowMigration: false);
+
+    // The updater's --preflight compares the installed app's file version with the release's Revision.
+    [Fact]
+    public void TheBuiltAppCarriesTheReleaseVersions()
+    {
+        var folder = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!Directory.Exists(Path.Combine(folder.FullName, "001_MakerWorldMonitor"))) folder = folder.Parent!;
+        string app = Directory.GetFiles(Path.Combine(folder.FullName, "001_MakerWorldMonitor", "bin"), "MakerWorldMonitor.dll",
+            SearchOption.AllDirectories).OrderByDescending(File.GetLastWriteTimeUtc).First();
+        var version = FileVersionInfo.GetVersionInfo(app);
+        Assert.Equal(ReleaseIntegrity.Revision, version.FileVersion);
+        Assert.Equal(ReleaseIntegrity.ProductVersion, version.ProductVersion);
+    }
 }
