@@ -250,6 +250,9 @@ public sealed partial class HiddenMakerWorldEngine : IDisposable
                     scannedZone,
                     SameScanOwner,
                     token);
+            // A sign-out bumps the owner epoch before it cancels: the pass ends as the main scan
+            // loop's does, not as an unavailable replay.
+            token.ThrowIfCancellationRequested();
             if (replayOutcome == CheckpointReplayOutcome.Unavailable && firstScanCheckpoint != null)
             {
                 if (manualFullScan)

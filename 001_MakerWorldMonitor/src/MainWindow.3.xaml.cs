@@ -91,6 +91,9 @@ public partial class MainWindow
                 {
                     SetSplashStage(3, "Verifying the signed-in account owner...");
                 }
+                // After a sign-out nothing verified is left to reveal: the splash gives way so the
+                // header's SIGN IN can open the login page.
+                else if (text.Contains("SESSION EXPIRED")) CloseSplash();
                 else if (text.Contains("WEBVIEW2 STARTUP"))
                 {
                     CloseSplash();
