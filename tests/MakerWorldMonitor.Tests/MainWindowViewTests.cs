@@ -9,7 +9,7 @@ namespace MakerWorldMonitor.Tests;
 /// </summary>
 public sealed class MainWindowViewTests
 {
-    private static string AppFolder()
+    internal static string AppFolder()
     {
         var folder = new DirectoryInfo(AppContext.BaseDirectory);
         while (!Directory.Exists(Path.Combine(folder.FullName, "001_MakerWorldMonitor"))) folder = folder.Parent!;

@@ -72,9 +72,7 @@ public sealed class ReleaseRulesTests : IDisposable
     [Fact]
     public void TheBuiltAppCarriesTheReleaseVersions()
     {
-        var folder = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!Directory.Exists(Path.Combine(folder.FullName, "001_MakerWorldMonitor"))) folder = folder.Parent!;
-        string app = Directory.GetFiles(Path.Combine(folder.FullName, "001_MakerWorldMonitor", "bin"), "MakerWorldMonitor.dll",
+        string app = Directory.GetFiles(Path.Combine(MainWindowViewTests.AppFolder(), "bin"), "MakerWorldMonitor.dll",
             SearchOption.AllDirectories).OrderByDescending(File.GetLastWriteTimeUtc).First();
         var version = FileVersionInfo.GetVersionInfo(app);
         Assert.Equal(ReleaseIntegrity.Revision, version.FileVersion);
