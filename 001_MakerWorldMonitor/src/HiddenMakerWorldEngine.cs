@@ -1034,9 +1034,11 @@ const privatePointRead=()=>{
     if(scaled(total.value)!==scaled(regular.value)+scaled(exclusive.value))return null;
   }
   return {totalPoints:total.value,regularPoints:regular.value,exclusivePoints:exclusive.value};
-};  const exclusive=findAmount('exclusivePoints',exclusiveLabels);
+};  const pointRead=privatePointRead();
+  const exclusive=findAmount('exclusivePoints',exclusiveLabels);
+  if(pointRead && pointRead.exclusivePoints!==null) exclusive.value=pointRead.exclusivePoints;
   const total=findAmount('totalPoints',totalLabels);
-  const sameReadValid=!total.present || privatePointRead()!==null;
+  const sameReadValid=!total.present || pointRead!==null;
   const usd=findAmount('cashUsd',cashLabels,true);
   const complete=sameReadValid && exclusive.value!==null && usd.value!==null && !exclusive.value.startsWith('-') && !usd.value.startsWith('-');
   return {exclusivePoints:exclusive.value,cashUsd:usd.value,valuesFound:complete};
