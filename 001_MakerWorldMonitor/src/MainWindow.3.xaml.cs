@@ -218,11 +218,11 @@ public partial class MainWindow
     private void PrivacyScroll_Changed(object sender, ScrollChangedEventArgs e)
     {
         if (PrivacyOverlay.Visibility != Visibility.Visible) return;
-        // The button enables only when the notice actually scrolls (more than 5 px of scrollable
-        // height) and the view sits within 3 px of the bottom. The small tolerance covers
-        // fractional offsets at the end. A notice short enough to fit without scrolling therefore
-        // keeps the button disabled.
-        PrivacyContinueButton.IsEnabled = PrivacyScroll.ScrollableHeight > 5 && PrivacyScroll.VerticalOffset >= PrivacyScroll.ScrollableHeight - 3;
+        // The button enables when the notice fits (no more than 5 px of scrollable height) or
+        // when the view sits within 3 px of the bottom. The small tolerance covers fractional
+        // offsets at the end. A notice short enough to fit without scrolling therefore enables
+        // the button at once.
+        PrivacyContinueButton.IsEnabled = PrivacyScroll.ScrollableHeight <= 5 || PrivacyScroll.VerticalOffset >= PrivacyScroll.ScrollableHeight - 3;
     }
 
     private void PrivacyContinue_Click(object sender, RoutedEventArgs e)
