@@ -62,24 +62,27 @@ public partial class MainWindow : Window
         // certain. The displayed totals then become lower bounds, shown with "≥".
         todayContainsUnresolved = rows.Any(t => TransactionTime.MayAffectCycle(t, rewardTodayValue, rewardTodayValue));
         yesterdayContainsUnresolved = rows.Any(t => TransactionTime.MayAffectCycle(t, rewardYesterdayValue, rewardYesterdayValue));
-        state.TodayEarnedExact = todayGains.Sum(t => t.ExactPoints);
-        state.LastDayEarnedExact = yesterdayGains.Sum(t => t.ExactPoints);
-        // Boost and non-boost gains split today's gains by Kind, compared case-insensitively. The
-        // two parts therefore always add up to TodayEarnedExact.
-        state.TodayBoostEarnedExact = todayGains.Where(t => string.Equals(t.Kind, "boost", StringComparison.OrdinalIgnoreCase)).Sum(t => t.ExactPoints);
-        state.TodayOtherEarnedExact = todayGains.Where(t => !string.Equals(t.Kind, "boost", StringComparison.OrdinalIgnoreCase)).Sum(t => t.ExactPoints);
-        // The curve is rebuilt from scratch on every call, so samples never pile up across
-        // refreshes.
-        state.DailySamples.Clear();
-        double cumulative = 0;
-        // The curve always starts at zero at the start of the cycle. With gains of 2 and 3.5 the
-        // samples are 0, 2 and 5.5.
-        state.DailySamples.Add(new DailySample { Time = ObdazoTimeZones.DisplayRewardCycleStart(rewardTodayValue), Earned = 0 });
-        foreach (TransactionRecord row in todayGains)
+        lock (stateLock)
         {
-            // The curve adds up the double Points, while the totals above use ExactPoints.
-            cumulative += row.Points;
-            state.DailySamples.Add(new DailySample { Time = DisplayTransactionTime(row), Earned = cumulative });
+            state.TodayEarnedExact = todayGains.Sum(t => t.ExactPoints);
+            state.LastDayEarnedExact = yesterdayGains.Sum(t => t.ExactPoints);
+            // Boost and non-boost gains split today's gains by Kind, compared case-insensitively. The
+            // two parts therefore always add up to TodayEarnedExact.
+            state.TodayBoostEarnedExact = todayGains.Where(t => string.Equals(t.Kind, "boost", StringComparison.OrdinalIgnoreCase)).Sum(t => t.ExactPoints);
+            state.TodayOtherEarnedExact = todayGains.Where(t => !string.Equals(t.Kind, "boost", StringComparison.OrdinalIgnoreCase)).Sum(t => t.ExactPoints);
+            // The curve is rebuilt from scratch on every call, so samples never pile up across
+            // refreshes.
+            state.DailySamples.Clear();
+            double cumulative = 0;
+            // The curve always starts at zero at the start of the cycle. With gains of 2 and 3.5 the
+            // samples are 0, 2 and 5.5.
+            state.DailySamples.Add(new DailySample { Time = ObdazoTimeZones.DisplayRewardCycleStart(rewardTodayValue), Earned = 0 });
+            foreach (TransactionRecord row in todayGains)
+            {
+                // The curve adds up the double Points, while the totals above use ExactPoints.
+                cumulative += row.Points;
+                state.DailySamples.Add(new DailySample { Time = DisplayTransactionTime(row), Earned = cumulative });
+            }
         }
         if (splashGotTransactions) Dispatcher.BeginInvoke(new Action(() => SetSplashStage(6, "Finishing daily analytics...")));
 
