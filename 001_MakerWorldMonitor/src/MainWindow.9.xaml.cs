@@ -60,6 +60,7 @@ public partial class MainWindow
         if (petPendingCoinAnimation)
         {
             petPendingCoinAnimation = false;
+            petMode = PetMode.Idle;
             TriggerPetCoinAnimation();
             return;
         }
