@@ -44,7 +44,7 @@ if(!Dispatcher.CheckAccess()){Dispatcher.BeginInvoke(() => ApplyDailyAnalytics(j
             int added=0,candidateArrays=0;
             foreach(var arr in FindDailyArrays(root,0))
             {candidateArrays++;foreach(var item in arr.EnumerateArray())
-                {if(item.ValueKind!=JsonValueKind.Object)continue;if(!DateTime.TryParse(ReadString(item,"intervalVal","date","day","time","statDate","stat_date"),System.Globalization.CultureInfo.InvariantCulture,System.Globalization.DateTimeStyles.None,out var d))continue;var utcDay=d.Date;if(utcDay>DateTime.UtcNow.Date)continue;if(!HasAnyMetric(item))continue;
+                {if(item.ValueKind!=JsonValueKind.Object)continue;if(!DateTime.TryParse(ReadString(item,"intervalVal","date","day","time","statDate","stat_date"),System.Globalization.CultureInfo.InvariantCulture,System.Globalization.DateTimeStyles.AdjustToUniversal|System.Globalization.DateTimeStyles.AssumeUniversal,out var d))continue;var utcDay=d.Date;if(utcDay>DateTime.UtcNow.Date)continue;if(!HasAnyMetric(item))continue;
                     analyticsDays[d.Date]=new DailyEntry{Date=d.Date,Prints=ReadNumber(item,"print","prints"),Downloads=ReadNumber(item,"download","downloads"),Followers=ReadNumber(item,"follower","followers"),Views=ReadNumber(item,"view","views")};
                     added++;}}
             // No file write or refresh when nothing was added, so a useless response cannot
