@@ -7,9 +7,9 @@ namespace MakerWorldMonitor;
 internal static partial class ObdazoLocale
 {
     /// <summary>
-    /// Each array is read by position in Supported (see TryFix21), so entry i is shown for the
-    /// language at Supported[i]. Reordering or inserting in Supported changes which text every
-    /// language receives, and each array needs one entry per Supported language.
+    /// Each array is read by position in AuditFix21Order (see TryFix21), so entry i is shown for
+    /// the language at AuditFix21Order[i]. Reordering or inserting in AuditFix21Order changes which
+    /// text every language receives, and a language past the end of an array gets no entry from it.
     /// </summary>
     internal static readonly System.Collections.Generic.Dictionary<string, string[]> AuditFix21 = new()
     {
@@ -18,10 +18,12 @@ internal static partial class ObdazoLocale
         ["Obdazo quick buttons reappear when a queue opens it"] = new[]{ "Obdazo quick buttons reappear when a queue opens it","Przyciski Obdazo są przywracane, gdy kolejka je otwiera","Obdazo-Schaltflächen erscheinen wieder, wenn eine Warteschlange sie öffnet","Les boutons Obdazo réapparaissent quand une file les ouvre","Los botones Obdazo reaparecen cuando una cola los abre","I pulsanti Obdazo riappaiono quando una coda li attiva","Obdazo-knoppen verschijnen opnieuw wanneer een wachtrij ze opent","Obdazo-knapparna visas igen när en kö öppnar dem","A Obdazo gombok visszatérnek, amikor egy sor megnyitja őket","Os botões Obdazo reaparecem quando uma fila os abre","Кнопки Obdazo возвращаются, когда очередь их открывает","Obdazo のボタンはキューが開くと再表示されます","Obdazo 버튼은 대기열이 열 때 다시 표시됩니다","Obdazo 按钮会在队列打开时重新出现","Obdazo 按鈕會在佇列開啟時重新出現","Tlačítka Obdazo se znovu zobrazí, když fronta otevře","Кнопки Obdazo повертаються, коли черга їх відкриває","Τα κουμπιά Obdazo επανεμφανίζονται όταν μια ουρά τα ανοίγει","Butoanele Obdazo reapar când o coadă le deschide","ปุ่ม Obdazo จะกลับมาแสดงเมื่อคิวเปิดขึ้น","Nút Obdazo sẽ hiện lại khi hàng đợi mở chúng","Tombol Obdazo muncul kembali saat antrean membukanya" },
     };
 
+    private static readonly string[] AuditFix21Order = { "EN","PL","DE","FR","ES","IT","NL","SV","HU","PT-BR","RU","JA","KO","ZH-CN","ZH-TW","CS","UK","EL","RO","TH","VI","ID","TR" };
+
     /// <summary>
     /// Code is the key for every other table here and is always uppercase, for example "PT-BR" and
-    /// "ZH-TW". Culture is what Culture() and Money() format with. The order of the rows is
-    /// significant because AuditFix21 is indexed by it.
+    /// "ZH-TW". Culture is what Culture() and Money() format with. AuditFix21 is indexed by
+    /// AuditFix21Order, not by the order of these rows.
     /// </summary>
     internal static readonly (string Code, string Native, string Culture)[] Supported = new[]
     {
@@ -238,11 +240,11 @@ internal static partial class ObdazoLocale
         ["ZH-CN"] = new() { ["Creator"] = "创作者", ["Boosts"] = "加成", ["Boost"] = "加成" },
     };
     /// <summary>
-    /// The code is compared ordinally and case-sensitively against Supported, so callers pass a
+    /// The code is compared ordinally and case-sensitively against AuditFix21Order, so callers pass a
     /// normalized uppercase code. On a miss, text is set to an empty string and false is returned.
     /// </summary>
     private static bool TryFix21(string code, string key, out string text)
-    { int i = Array.FindIndex(Supported, s => s.Code == code); if (i >= 0 && AuditFix21.TryGetValue(key, out var values)) { text = values[i]; return true; } text=""; return false; }
+    { int i = Array.IndexOf(AuditFix21Order, code); if (i >= 0 && AuditFix21.TryGetValue(key, out var values) && i < values.Length) { text = values[i]; return true; } text=""; return false; }
     /// <summary>
     /// The comparison ignores case, so "pt-br", "Pt-Br" and "PT-BR" are all accepted. Null is never
     /// supported.
