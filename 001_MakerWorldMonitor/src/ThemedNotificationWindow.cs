@@ -252,16 +252,17 @@ namespace MakerWorldMonitor
             {
                 ((TextBlock)description.Children[0]).Text = ObdazoLocale.Text(next,
                     isTest ? "TEST NOTIFICATION" : isBoost ? "NEW BOOST RECEIVED" : "NEW REWARD",
-                    "", "");
+                    isTest ? "TESTBENACHRICHTIGUNG" : isBoost ? "NEUEN BOOST ERHALTEN" : "NEUE BELOHNUNG",
+                    isTest ? "POWIADOMIENIE TESTOWE" : isBoost ? "OTRZYMANO NOWY BOOST" : "NOWA NAGRODA");
                 ((TextBlock)description.Children[1]).Text = "+" + NotificationPalette.Amount(gain, next)
-                    + " " + ObdazoLocale.Text(next, "POINTS", "", "");
+                    + " " + ObdazoLocale.Text(next, "POINTS", "PUNKTE", "PUNKTY");
                 ((TextBlock)description.Children[2]).Text = RewardSource(next);
                 ((TextBlock)description.Children[2]).ToolTip =
                     ((TextBlock)description.Children[2]).Text;
                 open.Text = ObdazoLocale.Text(next, "OPEN DASHBOARD  ↗",
-                    "", "");
+                    "DASHBOARD ÖFFNEN  ↗", "OTWÓRZ DASHBOARD  ↗");
                 ((TextBlock)bottom.Children[1]).Text = ObdazoLocale.Text(next,
-                    "JUST NOW", "", "");
+                    "JUST NOW", "GERADE EBEN", "PRZED CHWILĄ");
             };
 
             close.MouseLeftButtonUp += (_, e) =>
