@@ -316,9 +316,9 @@ public partial class MainWindow : System.Windows.Window
         string dayKey = rewardDay.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
         // A rule version other than 3 clears every day key and closing snapshot. The DayKey check
         // below then always rebuilds under the 22:00 UTC rule. Transactions are not touched.
-        if (state.AccountingDayRuleVersion != 3)
+        if (state.AccountingDayRuleVersion != MakerWorldRewardDay.RuleVersion)
         {
-            state.AccountingDayRuleVersion = 3;
+            state.AccountingDayRuleVersion = MakerWorldRewardDay.RuleVersion;
             state.DayKey = "";
             state.PreviousDaySnapshotKey = "";
             state.PreviousDaySnapshot = 0m;

@@ -74,7 +74,7 @@ internal static class LegacyAccountingCompatibility
         DateTime day = MakerWorldRewardDay.FromUtc(captureUtc);
         // The archive must use day rule version 3 and belong to the reward day of the capture
         // instant.
-        if (archive.AccountingDayRuleVersion != 3 ||
+        if (archive.AccountingDayRuleVersion != MakerWorldRewardDay.RuleVersion ||
             archive.DayKey != day.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture)) return false;
         DateTime LocalDay(TransactionRecord row) => MakerWorldRewardDay.FromSiteWall(row.OccurredAt, zone);
         TransactionRecord[] current = archive.Transactions.Values.Where(r => r.Points > 0 && r.OccurredAt != DateTime.MinValue && LocalDay(r) == day)
