@@ -566,7 +566,7 @@ namespace MakerWorldMonitor
                     // Two consecutive reads must be identical.
                     if (read != null && read == previous) return read;
                     if (read != null) last = "awaiting-stable-repeat";
-                    else if (!string.IsNullOrEmpty(json) && json.Length <= 131072)
+                    else if (!string.IsNullOrEmpty(json) && json.Length <= CatchUpPage.MaxBytes)
                     {
                         try
                         {

@@ -370,7 +370,7 @@ public partial class MainWindow : Window
         DateTime utcNow = DateTime.UtcNow;
         // The cycle date rolls at 22:00 UTC: at 21:59 UTC on the 10th it is still the 9th, and
         // from 22:00 it becomes the 10th. It only drives a log marker, not reward or point logic.
-        DateTime makerWorldCycleDateUtc = utcNow.TimeOfDay >= TimeSpan.FromHours(22)
+        DateTime makerWorldCycleDateUtc = utcNow.TimeOfDay >= MakerWorldRewardDay.CutoverUtc
             ? utcNow.Date
             : utcNow.Date.AddDays(-1);
         if (lastObservedMakerWorldCycleDateUtc != makerWorldCycleDateUtc)

@@ -53,7 +53,7 @@ internal static class MakerWorldRewardDay
         // A reward day opens at 22:00 UTC on the previous calendar date, so the start for the 4th
         // is 22:00 UTC on the 3rd, shown in displayZone.
         var reset = accountingDate.Date.AddDays(-1);
-        return TimeZoneInfo.ConvertTimeFromUtc(DateTime.SpecifyKind(reset.AddHours(22), DateTimeKind.Utc), displayZone);
+        return TimeZoneInfo.ConvertTimeFromUtc(DateTime.SpecifyKind(reset.Add(CutoverUtc), DateTimeKind.Utc), displayZone);
     }
 
     /// <summary>

@@ -121,7 +121,7 @@ namespace MakerWorldMonitor
         internal static string RewardBoundaryLabel(DateTime utcNow)
         {
             DateTime accounting = MakerWorldRewardDay.FromUtc(utcNow);
-            DateTime boundary = DateTime.SpecifyKind(accounting.Date.AddHours(22), DateTimeKind.Utc);
+            DateTime boundary = DateTime.SpecifyKind(accounting.Date.Add(MakerWorldRewardDay.CutoverUtc), DateTimeKind.Utc);
             DateTime local = TimeZoneInfo.ConvertTimeFromUtc(boundary, DisplayZone);
             return $"{local:HH:mm} ({DisplayZone.Id}; UTC{FormatOffset(DisplayZone.GetUtcOffset(boundary))})";
         }

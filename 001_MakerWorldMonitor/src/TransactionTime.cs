@@ -195,8 +195,8 @@ internal static class TransactionTime
         if (row.OccurredAt == DateTime.MinValue) return true;
         // Cycle edges sit at 22:00 on the day before the first cycle and 22:00 on the last cycle.
         // Example: first cycle on the 10th gives 22:00 on the 9th.
-        var first = firstCycle.AddDays(-1).AddHours(22).Ticks;
-        var last = lastCycle.AddHours(22).Ticks;
+        var first = firstCycle.AddDays(-1).Add(MakerWorldRewardDay.CutoverUtc).Ticks;
+        var last = lastCycle.Add(MakerWorldRewardDay.CutoverUtc).Ticks;
         // Widening by the largest possible offset keeps any wall time whose true instant might
         // fall inside the window.
         var margin = TimeSpan.FromHours(14).Add(TimeSpan.FromMinutes(1)).Ticks;
