@@ -9,8 +9,8 @@ using WinForms = System.Windows.Forms;
 namespace MakerWorldMonitor;
 
 /// <summary>
-/// The window's state. The instance constructor (MainWindow.3.cs) and the static constructor
-/// (MainWindow.10.xaml.cs) give the fields their first values; the others start at their defaults.
+/// The window's state. The instance constructor (MainWindow.Constructor.cs) and the static constructor
+/// (MainWindow.Lifecycle.cs) give the fields their first values; the others start at their defaults.
 /// </summary>
 public partial class MainWindow
 {
