@@ -342,7 +342,7 @@ public sealed partial class HiddenMakerWorldEngine : IDisposable
 
 
     private static bool IsDomainOrSubdomain(string host, string baseDomain) => host.Equals(baseDomain, StringComparison.OrdinalIgnoreCase) || host.EndsWith("." + baseDomain, StringComparison.OrdinalIgnoreCase);
-    private string AuthUi(string key) => FirstScanLocaleV52.Text(getLanguage(), key);
+    private string AuthUi(string key) => SignInLocale.Text(getLanguage(), key);
 
     private void UpdateCurrentOrigin()
     {
@@ -459,9 +459,9 @@ public sealed partial class HiddenMakerWorldEngine : IDisposable
         // connection, or after evidence showed the saved session is no longer valid.
         ThemedDialog.Inform(
             Application.Current.MainWindow,
-            FirstScanLocaleV53.Text(getLanguage(), "WELCOME_TITLE"),
-            FirstScanLocaleV53.Text(getLanguage(), "WELCOME_STEPS"),
-            FirstScanLocaleV53.Text(getLanguage(), "WELCOME_ACTION"));
+            WelcomeLocale.Text(getLanguage(), "WELCOME_TITLE"),
+            WelcomeLocale.Text(getLanguage(), "WELCOME_STEPS"),
+            WelcomeLocale.Text(getLanguage(), "WELCOME_ACTION"));
         token.ThrowIfCancellationRequested();
         // On first connection the landing page is already open, so it is not loaded a second time.
         if (!firstAccountConnection) await NavigateAsync("https://makerworld.com/de/", token);

@@ -645,7 +645,7 @@ public partial class MainWindow : Window
         InitialScanExitLabel.Text = ScanUi("CLOSE SAFELY");
         InitialScanStatus.Text = verifyingCheckpoint ? ScanUi("CHECKING SAVED PAGES")
             : historyAuditPhase == "retry_wait"
-                ? string.Format(DateCulture(), FirstScanLocaleV52.Text(language, "RETRY_AT"), scanRetryAfterUtc > DateTime.MinValue
+                ? string.Format(DateCulture(), SignInLocale.Text(language, "RETRY_AT"), scanRetryAfterUtc > DateTime.MinValue
                     ? TimeZoneInfo.ConvertTimeFromUtc(scanRetryAfterUtc, ObdazoTimeZones.DisplayZone).ToString("HH:mm", DateCulture())
                     : "—")
             : historyAuditPhase == "incomplete" ? ScanUi("AUTOMATIC RETRY SCHEDULED")

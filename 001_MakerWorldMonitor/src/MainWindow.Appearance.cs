@@ -28,10 +28,10 @@ public partial class MainWindow
     /// </summary>
     private void ApplyTheme(string themeName, bool animate)
     {
-        var skin = new ObdazoUiSkinFix27(themeName);
+        var skin = new ObdazoUiSkin(themeName);
         bool motion = animate && UiAnimationsAllowed;
         SetThemeBrush("AccentBrush", skin.AccentColor, motion);
-        SetThemeBrush("AccentBrightBrush", ObdazoUiSkinFix27.Mix(skin.AccentColor, Colors.White, 0.3), motion);
+        SetThemeBrush("AccentBrightBrush", ObdazoUiSkin.Mix(skin.AccentColor, Colors.White, 0.3), motion);
         SetThemeBrush("AccentDarkBrush", ((SolidColorBrush)skin.DarkAccent).Color, motion);
         SetThemeBrush("AccentBorderBrush", ((SolidColorBrush)skin.Border).Color, motion);
         ThemeLabel.Text = L(themeName, "", "");

@@ -64,8 +64,8 @@ public partial class MainWindow
     /// The rate line's tooltip names the conversion in use; while the chosen currency has no
     /// usable rate, and amounts are shown in USD, it gives the settings note on that fallback.
     /// </summary>
-    private void UpdateCashSourceNotice() => CashRateLabel.ToolTip = !CurrencyDisplayFix22.HasRate
+    private void UpdateCashSourceNotice() => CashRateLabel.ToolTip = !CurrencyDisplay.HasRate
         ? CurrencyLabel("note")
-        : CurrencyDisplayFix22.Selected == "USD" ? "USD"
-        : "USD → " + CurrencyDisplayFix22.Selected + " (" + CurrencyDisplayFix22.RateDate + ")";
+        : CurrencyDisplay.Selected == "USD" ? "USD"
+        : "USD → " + CurrencyDisplay.Selected + " (" + CurrencyDisplay.RateDate + ")";
 }

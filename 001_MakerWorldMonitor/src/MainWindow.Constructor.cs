@@ -410,7 +410,7 @@ state.NotificationStyle = style;
             }
         }
 
-        private string ScanUi(string key) => FirstScanLocaleV51.Text(language, key);
+        private string ScanUi(string key) => FirstScanLocale.Text(language, key);
 
         public MainWindow()
         {
@@ -494,7 +494,7 @@ state.NotificationStyle = style;
             InitializeComponent();
             InitializeViewportManagement();
             InitializeSmoothNavigation();
-            ObdazoUiSkinFix27.RoundClip(AuditDialogLayout, 21);
+            ObdazoUiSkin.RoundClip(AuditDialogLayout, 21);
             Assembly assembly = typeof(MainWindow).Assembly;
             string publicVersion = assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion;
             Title = string.IsNullOrEmpty(publicVersion) ? "LandeRen" : "LandeRen " + publicVersion;

@@ -37,7 +37,7 @@ public partial class MainWindow : Window
         TimeZoneSettingsButton.ToolTip = L("Global time zones", "Globale Zeitzonen", "Strefy czasowe");
         ReconnectButton.ToolTip = L("SIGN IN", "ANMELDEN", "ZALOGUJ SIĘ");
         GoalEditToggleButton.ToolTip = L("Edit or reset goal", "Ziel bearbeiten oder zurücksetzen", "Edytuj lub usuń cel");
-        GoalClearButton.ToolTip = GoalFix5Locale.Text(language, 0);
+        GoalClearButton.ToolTip = GoalLocale.Text(language, 0);
         GoalTargetEditor.ToolTip = GiftCardWalletLocale.Text(language, 15);
         GoalInlineSaveButton.ToolTip = L("SAVE", "SPEICHERN", "ZAPISZ");
         AuditCloseButton.ToolTip = L("CLOSE", "SCHLIESSEN", "ZAMKNIJ");
@@ -76,7 +76,7 @@ public partial class MainWindow : Window
         if (lastEngineStatus.Length > 0) StatusText.Text = "● " + EngineStatusText(lastEngineStatus);
         if (MilestoneOverlay.Visibility == Visibility.Visible) MilestoneLabelText.Text = L(lastMilestoneKey, "", "") + " • " + L("MILESTONE UNLOCKED", "MEILENSTEIN [06", "MILIARD [06");
         ThemeLabel.Text = L(state.Theme, "", "");
-        if (GoalEditorError.Text.Length > 0) GoalEditorError.Text = GoalFix5Locale.Text(language, 3);
+        if (GoalEditorError.Text.Length > 0) GoalEditorError.Text = GoalLocale.Text(language, 3);
     }
     private void ApplyTaggedLanguage(DependencyObject root)
     {
@@ -343,7 +343,7 @@ public partial class MainWindow : Window
         if (CashStatusBadge != null) PaintOperationalBadge(CashStatusBadge, CashLiveLabel, CashStatusDot, CashOperationalState());
         if (TransactionsStatusBadge != null) PaintOperationalBadge(TransactionsStatusBadge, TransactionsLiveLabel, TransactionsStatusDot, TransactionsOperationalState());
     }
-    private void Fix27_PickerFrame_SizeChanged(object sender, SizeChangedEventArgs e)
+    private void PickerFrame_SizeChanged(object sender, SizeChangedEventArgs e)
     {
         if (sender is not Border border) return;
         double radius = border.CornerRadius.TopLeft;
@@ -351,7 +351,7 @@ public partial class MainWindow : Window
         // rounded frame. It is rebuilt on each size change because the geometry has a fixed size.
         border.Clip = new RectangleGeometry(new Rect(0, 0, Math.Max(0, border.ActualWidth), Math.Max(0, border.ActualHeight)), radius, radius);
     }
-    private void ObserveCalendarBoundariesFix59()
+    private void ObserveCalendarBoundaries()
     {
         DateTime displayNow = UserNow();
         DateTime localDay = displayNow.Date;

@@ -350,11 +350,11 @@ public partial class MainWindow : Window
         }
         foreach (var (element, english) in new[] { (ExpensesTabLabel, "EXPENSES"), (ExpensesTimeHeaderLabel, "DATE"), (ExpensesDetailsHeaderLabel, "TRANSACTION"), (ExpensesPointsHeaderLabel, "POINTS"), (TotalExpenseCountLabel, "TOTAL EXPENSE TRANSACTIONS"), (TotalExpensePointsLabel, "TOTAL POINTS SPENT") })
             element.Text = ObdazoLocale.Text(language, english, "", "");
-        NextLiveLabel.Text = NavigationLocaleV54.Text(language, 0);
-        NextDailyLabel.Text = NavigationLocaleV54.Text(language, 1);
-        NextModelsLabel.Text = NavigationLocaleV54.Text(language, 2);
-        NextAnalyticsLabel.Text = NavigationLocaleV54.Text(language, 3);
-        NextGoalLabel.Text = NavigationLocaleV54.Text(language, 4);
+        NextLiveLabel.Text = NavigationLocale.Text(language, 0);
+        NextDailyLabel.Text = NavigationLocale.Text(language, 1);
+        NextModelsLabel.Text = NavigationLocale.Text(language, 2);
+        NextAnalyticsLabel.Text = NavigationLocale.Text(language, 3);
+        NextGoalLabel.Text = NavigationLocale.Text(language, 4);
         RefreshNavigationCaptions();
         UpdateCreatorName();
         UpdateConnectionStatus();

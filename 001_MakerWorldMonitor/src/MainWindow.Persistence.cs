@@ -37,7 +37,7 @@ public partial class MainWindow : Window
         GoalTargetText.Visibility = hasTarget ? Visibility.Visible : Visibility.Collapsed;
         RemainingLabel.Visibility = hasTarget ? Visibility.Visible : Visibility.Collapsed;
         GoalRemainingText.Visibility = hasTarget ? Visibility.Visible : Visibility.Collapsed;
-        NoGoalHintText.Text = GoalFix5Locale.Text(
+        NoGoalHintText.Text = GoalLocale.Text(
             language,
             4);
         // The editor is not overwritten while the user is typing or has unsaved edits. The
@@ -687,7 +687,7 @@ public partial class MainWindow : Window
                 GoalEtaText.Text = F("~{0} days to goal • {1}", days.ToString("N0", DateCulture()), estimatedDate.ToString("d", DateCulture()));
             }
             else
-                GoalEtaText.Text = GoalFix5Locale.Text(
+                GoalEtaText.Text = GoalLocale.Text(
                     language,
                     5);
         }

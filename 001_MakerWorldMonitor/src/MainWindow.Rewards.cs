@@ -94,8 +94,8 @@ public partial class MainWindow
     }
     private void InitializeDashboardRewards()
     {
-        ObserveCalendarBoundariesFix59();
-        clock.Tick += (_, _) => ObserveCalendarBoundariesFix59();
+        ObserveCalendarBoundaries();
+        clock.Tick += (_, _) => ObserveCalendarBoundaries();
         SizeChanged += (_, _) => ResizeDashboardRewardBanner();
         DashboardFooter.SizeChanged += (_, _) => ResizeDashboardRewardBanner();
         IsVisibleChanged += (_, _) => { if (!IsVisible) DropDashboardRewardVisualsOnTrayHide(); };
@@ -443,7 +443,7 @@ public partial class MainWindow
     }
     private void RefreshNavigationCaptions()
     {
-        var caption = UiNavigationCaption.Split(NavigationLocaleV54.Text(language, NavigationLocaleV54.Open));
+        var caption = UiNavigationCaption.Split(NavigationLocale.Text(language, NavigationLocale.Open));
         foreach (var label in new[] { NextLiveLabel, NextDailyLabel, NextModelsLabel, NextAnalyticsLabel, NextGoalLabel })
         {
             label.Text = caption.Title;

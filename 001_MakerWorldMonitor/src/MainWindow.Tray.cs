@@ -65,7 +65,7 @@ public partial class MainWindow
         label.Foreground = UiBrushMotion.Towards(label.Foreground, (Color)((SolidColorBrush)badgeText).GetAnimationBaseValue(SolidColorBrush.ColorProperty), 160, true);
     }
 
-    private void AddMotionPreference(StackPanel content, ObdazoUiSkinFix27 skin)
+    private void AddMotionPreference(StackPanel content, ObdazoUiSkin skin)
     {
         var labels = UiMotionLocale.For(language);
         var grid = new Grid { Margin = new Thickness(0, 18, 0, 4) };

@@ -137,20 +137,20 @@ public partial class MainWindow
         // The flag is set before Load runs, so Load is attempted at most once even if it throws.
         if (currencyInitialized) return;
         currencyInitialized = true;
-        CurrencyDisplayFix22.Load();
+        CurrencyDisplay.Load();
     }
     void UpdateCurrencyRateInBackground()
     {
         EnsureCurrencyInitialized();
         // USD needs no conversion rate. The currencyUpdating flag keeps a second refresh from
         // starting while one is still running.
-        if (currencyUpdating || CurrencyDisplayFix22.Selected == "USD") return;
+        if (currencyUpdating || CurrencyDisplay.Selected == "USD") return;
         currencyUpdating = true;
         windowTasks.Run("currency-rate", async token =>
         {
             // The finally block clears the flag even when the refresh fails or is cancelled. The
             // display is redrawn only if the window is not shutting down.
-            try { await CurrencyDisplayFix22.RefreshAsync(token); }
+            try { await CurrencyDisplay.RefreshAsync(token); }
             finally { currencyUpdating = false; if (!token.IsCancellationRequested && !shutdownRequested && !Dispatcher.HasShutdownStarted) RefreshConvertedCashDisplay(); }
         });
     }
@@ -163,23 +163,23 @@ public partial class MainWindow
         // Shows a dash until the cash source is verified. A trailing " *" marks cash that is
         // stale.
         ExclusiveCashText.Text = state.CashSourceVerified
-            ? CurrencyDisplayFix22.Format(language, (double)state.CashUsd, 2) + (cashStale ? " *" : "")
+            ? CurrencyDisplay.Format(language, (double)state.CashUsd, 2) + (cashStale ? " *" : "")
             : "—";
         // The per-point rate is fixed at 0.066 USD and converted into the selected currency, for
         // example 0.066 USD shown with 3 decimals.
-        CashRateLabel.Text = CurrencyDisplayFix22.Format(language, 0.066, 3) + " / " +
+        CashRateLabel.Text = CurrencyDisplay.Format(language, 0.066, 3) + " / " +
             L("POINT", "PUNKT", "PUNKT");
         // Until a rate is loaded, the tooltips describe the value as plain USD.
-        string selected = CurrencyDisplayFix22.HasRate ? CurrencyDisplayFix22.Selected : "USD";
+        string selected = CurrencyDisplay.HasRate ? CurrencyDisplay.Selected : "USD";
         ExclusiveCashText.ToolTip = "USD " + state.CashUsd.ToString("F2", CultureInfo.InvariantCulture) +
             "  •  " + (selected == "USD" ? "USD" : "1 USD = " +
-            CurrencyDisplayFix22.Rate.ToString("G8", CultureInfo.InvariantCulture) + " " +
-            selected + "  •  " + CurrencyDisplayFix22.RateDate);
+            CurrencyDisplay.Rate.ToString("G8", CultureInfo.InvariantCulture) + " " +
+            selected + "  •  " + CurrencyDisplay.RateDate);
         CashValueLabel.ToolTip = selected == "USD" ? "USD" :
-            "USD → " + selected + " (" + CurrencyDisplayFix22.RateDate + ")";
+            "USD → " + selected + " (" + CurrencyDisplay.RateDate + ")";
         // The rate is rechecked at most once an hour. The timestamp is set before the task starts,
         // so repeated redraws within that hour do not queue more fetches.
-        if (CurrencyDisplayFix22.Selected != "USD" && !currencyUpdating &&
+        if (CurrencyDisplay.Selected != "USD" && !currencyUpdating &&
             (DateTime.UtcNow - currencyLastCheckUtc).TotalHours >= 1)
         {
             currencyLastCheckUtc = DateTime.UtcNow;
@@ -192,7 +192,7 @@ public partial class MainWindow
         if (trayClosing) return;
         // The dashboard is shown first because the dialog is centred on its owner and dims it.
         if (!IsVisible) ShowDashboard(); EnsureCurrencyInitialized();
-        var skin = new ObdazoUiSkinFix27(state.Theme);
+        var skin = new ObdazoUiSkin(state.Theme);
         Brush accent = skin.Accent;
         Brush accentBorder = skin.Border;
         Brush dark = skin.DarkAccent;
@@ -209,7 +209,7 @@ public partial class MainWindow
         var window = new Border { Background = framework, BorderBrush = accentBorder,
             BorderThickness = new Thickness(1), CornerRadius = new CornerRadius(23), Margin = new Thickness(2), Padding = new Thickness(0) };
         dialog.Content = window;
-        var grid = new Grid(); ObdazoUiSkinFix27.RoundClip(grid, 21); grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(52) }); grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) }); window.Child = grid;
+        var grid = new Grid(); ObdazoUiSkin.RoundClip(grid, 21); grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(52) }); grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) }); window.Child = grid;
         var header = new Grid { Background = skin.ChromeBackground };
         header.ColumnDefinitions.Add(new ColumnDefinition());
         header.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
@@ -231,11 +231,11 @@ public partial class MainWindow
         scroll.Content = root;
         root.Children.Add(new TextBlock { Text = CurrencyLabel("settings"), FontSize = 27, FontWeight = FontWeights.Bold,
             Foreground = foreground, Margin = new Thickness(3, 0, 0, 15) });
-        var pickerButton = ThemedSettingsButton(CurrencyDisplayFix22.Selected + "  ▾", accentBorder, dark, foreground, 43, skin.HoverBackground, skin.HoverBorder);
+        var pickerButton = ThemedSettingsButton(CurrencyDisplay.Selected + "  ▾", accentBorder, dark, foreground, 43, skin.HoverBackground, skin.HoverBorder);
         pickerButton.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left;
         pickerButton.Padding = new Thickness(20, 0, 14, 0);
         pickerButton.Margin = new Thickness(0, 1, 0, 10);
-        string currencyChoice = CurrencyDisplayFix22.Selected;
+        string currencyChoice = CurrencyDisplay.Selected;
         // The popup's width is set to the picker button's width each time it opens. If the button
         // has not been measured yet, the width is left alone.
         var popup = new Popup { PlacementTarget = pickerButton, Placement = PlacementMode.Bottom, StaysOpen = false,
@@ -244,18 +244,18 @@ public partial class MainWindow
         var popupBorder = new Border { Background = skin.SubtleBackground, BorderBrush = accentBorder,
             BorderThickness = new Thickness(1), CornerRadius = new CornerRadius(13), Padding = new Thickness(5),
             MinWidth = 180 };
-        ObdazoUiSkinFix27.RoundClip(popupBorder, 12);
+        ObdazoUiSkin.RoundClip(popupBorder, 12);
         var popupScroll = new ScrollViewer { MaxHeight = 292, VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
             HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled, PanningMode = PanningMode.VerticalOnly };
         var popupList = new StackPanel();
         // The status block is created after the loop. The click handlers read it only when
         // clicked, by which time it is set.
         TextBlock status = null!;
-        foreach (string currency in CurrencyDisplayFix22.Codes)
+        foreach (string currency in CurrencyDisplay.Codes)
         {
             string code = currency;
-            var button = ThemedSettingsButton(code == CurrencyDisplayFix22.Selected ? "●  " + code : "    " + code,
-                Brushes.Transparent, Brushes.Transparent, code == CurrencyDisplayFix22.Selected ? accent : foreground,
+            var button = ThemedSettingsButton(code == CurrencyDisplay.Selected ? "●  " + code : "    " + code,
+                Brushes.Transparent, Brushes.Transparent, code == CurrencyDisplay.Selected ? accent : foreground,
                 32, skin.HoverBackground, skin.HoverBorder);
             button.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left; button.Padding = new Thickness(12, 0, 0, 0);
             button.Margin = new Thickness(0, 1, 0, 1);
@@ -266,7 +266,7 @@ public partial class MainWindow
             popupList.Children.Add(button);
         }
         popupScroll.Content = popupList; popupBorder.Child = popupScroll; popup.Child = popupBorder; pickerButton.Click += (_, __) => popup.IsOpen = !popup.IsOpen;
-        status = new TextBlock { Text = CurrencyDisplayFix22.Selected,
+        status = new TextBlock { Text = CurrencyDisplay.Selected,
             Foreground = accent, FontSize = 12, Margin = new Thickness(0, 4, 0, 10) };
         var apply = ThemedSettingsButton(CurrencyLabel("apply"), accentBorder, dark, accent, 39, skin.HoverBackground, skin.HoverBorder);
         apply.FontWeight = FontWeights.Bold; apply.Margin = new Thickness(0, 0, 0, 1);
@@ -274,15 +274,15 @@ public partial class MainWindow
             try
             {
                 // If the choice is unchanged, the dialog closes without fetching a rate.
-                if (CurrencyDisplayFix22.Selected == currencyChoice)
-                { status.Text = CurrencyDisplayFix22.Selected; dialog.Close(); return; }
+                if (CurrencyDisplay.Selected == currencyChoice)
+                { status.Text = CurrencyDisplay.Selected; dialog.Close(); return; }
                 status.Text = "…";
                 // The rate is fetched before the selection changes. If the fetch returns null, the
                 // old currency stays, the dialog stays open and a dash is shown.
                 if (currencyChoice != "USD" &&
-                    await CurrencyDisplayFix22.RefreshAsync(currencyChoice, CancellationToken.None) is null)
+                    await CurrencyDisplay.RefreshAsync(currencyChoice, CancellationToken.None) is null)
                 { status.Text = "—"; return; }
-                CurrencyDisplayFix22.Select(currencyChoice);
+                CurrencyDisplay.Select(currencyChoice);
                 // Resetting the check time means the hourly refresh does not refetch the rate that
                 // was just loaded.
                 currencyLastCheckUtc = DateTime.UtcNow;

@@ -179,7 +179,7 @@ namespace MakerWorldMonitor {
             this.ThemePopupFrame = ((System.Windows.Controls.Border)(target));
             
             #line 450 "..\..\MainWindow.xaml"
-            this.ThemePopupFrame.SizeChanged += new System.Windows.SizeChangedEventHandler(this.Fix27_PickerFrame_SizeChanged);
+            this.ThemePopupFrame.SizeChanged += new System.Windows.SizeChangedEventHandler(this.PickerFrame_SizeChanged);
             
             #line default
             #line hidden
@@ -310,7 +310,7 @@ namespace MakerWorldMonitor {
             this.LanguagePopupFrame = ((System.Windows.Controls.Border)(target));
             
             #line 721 "..\..\MainWindow.xaml"
-            this.LanguagePopupFrame.SizeChanged += new System.Windows.SizeChangedEventHandler(this.Fix27_PickerFrame_SizeChanged);
+            this.LanguagePopupFrame.SizeChanged += new System.Windows.SizeChangedEventHandler(this.PickerFrame_SizeChanged);
             
             #line default
             #line hidden

@@ -145,7 +145,7 @@ void GoalTargetEditor_TextChanged(object sender,TextChangedEventArgs e)
 void UpdateGiftCardWallet()
 {
         if(GiftWalletEuroTotal==null||GoalTargetEditor==null)return;
-        GiftWalletTitle.Text=GiftCardText(GiftCardWalletLocale.GiftWalletTitle);GiftWalletSubtitle.Text=GiftCardText(GiftCardWalletLocale.GiftWalletSubtitle);GiftWalletDisclaimer.Text=GiftCardText(GiftCardWalletLocale.GiftDisclaimer);GoalEditorLabel.Text=GiftCardText(GiftCardWalletLocale.GoalEditorTitle);GoalSaveLabel.Text=GiftCardText(GiftCardWalletLocale.GoalEditorSave);GiftWalletValueLabel.Text=GiftCardText(GiftCardWalletLocale.GiftEarnedValue);GiftWalletProgressCaption.Text=GiftCardText(GiftCardWalletLocale.GiftNext40Caption);GoalClearLabel.Text=GoalFix5Locale.Text(language,GoalFix5Locale.Clear);if(GoalEditToggleLabel!=null)GoalEditToggleLabel.Text=GoalFix6Locale.Text(language);if(GoalEditorCancelLabel!=null)GoalEditorCancelLabel.Text=GoalFix5Locale.Text(language,GoalFix5Locale.Cancel);GiftWalletProgress200Caption.Text=GoalFix5Locale.Text(language,GoalFix5Locale.Next200Caption);
+        GiftWalletTitle.Text=GiftCardText(GiftCardWalletLocale.GiftWalletTitle);GiftWalletSubtitle.Text=GiftCardText(GiftCardWalletLocale.GiftWalletSubtitle);GiftWalletDisclaimer.Text=GiftCardText(GiftCardWalletLocale.GiftDisclaimer);GoalEditorLabel.Text=GiftCardText(GiftCardWalletLocale.GoalEditorTitle);GoalSaveLabel.Text=GiftCardText(GiftCardWalletLocale.GoalEditorSave);GiftWalletValueLabel.Text=GiftCardText(GiftCardWalletLocale.GiftEarnedValue);GiftWalletProgressCaption.Text=GiftCardText(GiftCardWalletLocale.GiftNext40Caption);GoalClearLabel.Text=GoalLocale.Text(language,GoalLocale.Clear);if(GoalEditToggleLabel!=null)GoalEditToggleLabel.Text=GoalEditLocale.Text(language);if(GoalEditorCancelLabel!=null)GoalEditorCancelLabel.Text=GoalLocale.Text(language,GoalLocale.Cancel);GiftWalletProgress200Caption.Text=GoalLocale.Text(language,GoalLocale.Next200Caption);
         if(!HasVerifiedBalance)
         {
             // No balance reported yet: show placeholders rather than an implied zero.
@@ -165,7 +165,7 @@ void UpdateGiftCardWallet()
         {
         var estimate=GiftCardWallet.Calculate(points);
         Gift200CountText.Text=SummaryPoints(estimate.Cards200)+" × €200";Gift40CountText.Text=SummaryPoints(estimate.Cards40)+" × €40";
-        GiftWalletEuroTotal.Text=ObdazoLocale.Money(language,(double)estimate.TotalEuro,"EUR",0);GiftWalletUsedText.Text=SummaryPoints(estimate.PointsUsed)+" "+GiftCardText(GiftCardWalletLocale.GiftEuroCaption);GiftWalletLeftText.Text=SummaryPoints(estimate.PointsLeft)+" "+GiftCardText(GiftCardWalletLocale.GiftLeftCaption);GiftWalletNextText.Text=SummaryPoints(estimate.PointsToNext40)+" "+GiftCardText(GiftCardWalletLocale.GiftNextCaption);GiftWalletProgressPercent.Text=(estimate.Next40ProgressPercent/100d).ToString("P1",DateCulture());GiftWalletNext200Text.Text=SummaryPoints(estimate.PointsToNext200)+" "+GoalFix5Locale.Text(language,GoalFix5Locale.NextCaption200);GiftWallet200ProgressPercent.Text=(estimate.Next200ProgressPercent/100d).ToString("P1",DateCulture());var track=GiftWalletProgressTrack.ActualWidth;GiftWalletNextProgressBar.Width=Math.Max(0,track*estimate.Next40ProgressPercent/100d);GiftWalletNext200ProgressBar.Width=Math.Max(0,GiftWallet200ProgressTrack.ActualWidth*estimate.Next200ProgressPercent/100d);
+        GiftWalletEuroTotal.Text=ObdazoLocale.Money(language,(double)estimate.TotalEuro,"EUR",0);GiftWalletUsedText.Text=SummaryPoints(estimate.PointsUsed)+" "+GiftCardText(GiftCardWalletLocale.GiftEuroCaption);GiftWalletLeftText.Text=SummaryPoints(estimate.PointsLeft)+" "+GiftCardText(GiftCardWalletLocale.GiftLeftCaption);GiftWalletNextText.Text=SummaryPoints(estimate.PointsToNext40)+" "+GiftCardText(GiftCardWalletLocale.GiftNextCaption);GiftWalletProgressPercent.Text=(estimate.Next40ProgressPercent/100d).ToString("P1",DateCulture());GiftWalletNext200Text.Text=SummaryPoints(estimate.PointsToNext200)+" "+GoalLocale.Text(language,GoalLocale.NextCaption200);GiftWallet200ProgressPercent.Text=(estimate.Next200ProgressPercent/100d).ToString("P1",DateCulture());var track=GiftWalletProgressTrack.ActualWidth;GiftWalletNextProgressBar.Width=Math.Max(0,track*estimate.Next40ProgressPercent/100d);GiftWalletNext200ProgressBar.Width=Math.Max(0,GiftWallet200ProgressTrack.ActualWidth*estimate.Next200ProgressPercent/100d);
         }
         // Card costs are set whether or not a balance is known, so the price labels never show
         // placeholders.
@@ -234,7 +234,7 @@ bool TryPersistGoal(int? requestedGoal,string action)
         if(ReferenceEquals(state,changed))
         {state.PointGoal=previous;state.GoalPreferenceInitialized=previousInitialized;}
         // Unsaved input stays in the editor and stays marked dirty so the user can retry.
-        goalEditorDirty=true;GoalEditorError.Text=GoalFix5Locale.Text(language,GoalFix5Locale.GoalSaveFailed);UpdateGoal();RefreshAnalytics();App.Log($"GOAL: {action} not saved; durable state restored or unchanged.");return false;
+        goalEditorDirty=true;GoalEditorError.Text=GoalLocale.Text(language,GoalLocale.GoalSaveFailed);UpdateGoal();RefreshAnalytics();App.Log($"GOAL: {action} not saved; durable state restored or unchanged.");return false;
     }
     // Writes back the canonical form of the saved goal without marking the editor dirty again.
     goalEditorDirty=false;GoalEditorError.Text="";syncingGoalEditor=true;try{GoalTargetEditor.Text=requestedGoal?.ToString(System.Globalization.CultureInfo.InvariantCulture)??"";}finally{syncingGoalEditor=false;}
@@ -243,7 +243,7 @@ bool TryPersistGoal(int? requestedGoal,string action)
 void GoalClearButton_Click(object sender,RoutedEventArgs e)
 {
     // Nothing to clear unless a positive goal exists; clearing needs explicit confirmation.
-    e.Handled=true;if(ActiveGoal is not > 0)return;if(!ThemedDialog.Ask(this,GoalFix5Locale.Text(language,GoalFix5Locale.Clear),GoalFix5Locale.Text(language,GoalFix5Locale.AskClear),GoalFix5Locale.Text(language,GoalFix5Locale.AskClearDetail),GoalFix5Locale.Text(language,GoalFix5Locale.ConfirmClear),GoalFix5Locale.Text(language,GoalFix5Locale.Cancel)))return;TryPersistGoal(null,"cleared");
+    e.Handled=true;if(ActiveGoal is not > 0)return;if(!ThemedDialog.Ask(this,GoalLocale.Text(language,GoalLocale.Clear),GoalLocale.Text(language,GoalLocale.AskClear),GoalLocale.Text(language,GoalLocale.AskClearDetail),GoalLocale.Text(language,GoalLocale.ConfirmClear),GoalLocale.Text(language,GoalLocale.Cancel)))return;TryPersistGoal(null,"cleared");
 }
 void ApplyInlineGoal()
 {

@@ -7,23 +7,23 @@ namespace MakerWorldMonitor;
 internal static partial class ObdazoLocale
 {
     /// <summary>
-    /// Each array is read by position in AuditFix21Order (see TryFix21), so entry i is shown for
-    /// the language at AuditFix21Order[i]. Reordering or inserting in AuditFix21Order changes which
+    /// Each array is read by position in PositionalOverrideLanguages (see TryPositionalOverride), so entry i is shown for
+    /// the language at PositionalOverrideLanguages[i]. Reordering or inserting in PositionalOverrideLanguages changes which
     /// text every language receives, and a language past the end of an array gets no entry from it.
     /// </summary>
-    internal static readonly System.Collections.Generic.Dictionary<string, string[]> AuditFix21 = new()
+    internal static readonly System.Collections.Generic.Dictionary<string, string[]> PositionalOverrides = new()
     {
         ["MakerWorld + Creative Queue by Obdazo (v32 AUDIT FIX 42 — independent (non-affiliated) app)"] =
             new[]{ "MakerWorld + Creative Queue by Obdazo (v32 AUDIT FIX 42 — independent (non-affiliated) app)","MakerWorld + Creative Queue by Obdazo (v32 AUDIT FIX 42 — aplikacja niezależna)","MakerWorld + Creative Queue von Obdazo (v32 AUDIT FIX 42 — unabhängige App)","MakerWorld + Creative Queue de Obdazo (v32 AUDIT FIX 42 — application indépendante)","MakerWorld + Creative Queue de Obdazo (v32 AUDIT FIX 42 — aplicación independiente)","MakerWorld + Creative Queue di Obdazo (v32 AUDIT FIX 42 — applicazione indipendente)","MakerWorld + Creative Queue van Obdazo (v32 AUDIT FIX 42 — onafhankelijke app)","MakerWorld + Creative Queue av Obdazo (v32 AUDIT FIX 42 — oberoende app)","MakerWorld + Creative Queue készítette Obdazo (v32 AUDIT FIX 42 — független alkalmazás)","MakerWorld + Creative Queue da Obdazo (v32 AUDIT FIX 42 — aplicativo independente)","MakerWorld + Creative Queue от Obdazo (v32 AUDIT FIX 42 — независимое приложение)","Obdazo 製 MakerWorld + Creative Queue（v32 AUDIT FIX 42 — 独立アプリ）","Obdazo 제작 MakerWorld + Creative Queue (v32 AUDIT FIX 42 — 독립 앱)","Obdazo 制作的 MakerWorld + Creative Queue（v32 AUDIT FIX 42 — 独立应用）","Obdazo 製作的 MakerWorld + Creative Queue（v32 AUDIT FIX 42 — 獨立應用程式）","MakerWorld + Creative Queue od Obdazo (v32 AUDIT FIX 42 — nezávislá aplikace)","MakerWorld + Creative Queue від Obdazo (v32 AUDIT FIX 42 — незалежний застосунок)","MakerWorld + Creative Queue από Obdazo (v32 AUDIT FIX 42 — ανεξάρτητη εφαρμογή)","MakerWorld + Creative Queue de la Obdazo (v32 AUDIT FIX 42 — aplicație independentă)","MakerWorld + Creative Queue โดย Obdazo (v32 AUDIT FIX 42 — แอปอิสระ)","MakerWorld + Creative Queue bởi Obdazo (v32 AUDIT FIX 42 — ứng dụng độc lập)","MakerWorld + Creative Queue karya Obdazo (v32 AUDIT FIX 42 — aplikasi independen)","MakerWorld + Creative Queue by Obdazo (v32 AUDIT FIX 42 — independent (non-affiliated) app)" },
         ["Obdazo quick buttons reappear when a queue opens it"] = new[]{ "Obdazo quick buttons reappear when a queue opens it","Przyciski Obdazo są przywracane, gdy kolejka je otwiera","Obdazo-Schaltflächen erscheinen wieder, wenn eine Warteschlange sie öffnet","Les boutons Obdazo réapparaissent quand une file les ouvre","Los botones Obdazo reaparecen cuando una cola los abre","I pulsanti Obdazo riappaiono quando una coda li attiva","Obdazo-knoppen verschijnen opnieuw wanneer een wachtrij ze opent","Obdazo-knapparna visas igen när en kö öppnar dem","A Obdazo gombok visszatérnek, amikor egy sor megnyitja őket","Os botões Obdazo reaparecem quando uma fila os abre","Кнопки Obdazo возвращаются, когда очередь их открывает","Obdazo のボタンはキューが開くと再表示されます","Obdazo 버튼은 대기열이 열 때 다시 표시됩니다","Obdazo 按钮会在队列打开时重新出现","Obdazo 按鈕會在佇列開啟時重新出現","Tlačítka Obdazo se znovu zobrazí, když fronta otevře","Кнопки Obdazo повертаються, коли черга їх відкриває","Τα κουμπιά Obdazo επανεμφανίζονται όταν μια ουρά τα ανοίγει","Butoanele Obdazo reapar când o coadă le deschide","ปุ่ม Obdazo จะกลับมาแสดงเมื่อคิวเปิดขึ้น","Nút Obdazo sẽ hiện lại khi hàng đợi mở chúng","Tombol Obdazo muncul kembali saat antrean membukanya" },
     };
 
-    private static readonly string[] AuditFix21Order = { "EN","PL","DE","FR","ES","IT","NL","SV","HU","PT-BR","RU","JA","KO","ZH-CN","ZH-TW","CS","UK","EL","RO","TH","VI","ID","TR" };
+    private static readonly string[] PositionalOverrideLanguages = { "EN","PL","DE","FR","ES","IT","NL","SV","HU","PT-BR","RU","JA","KO","ZH-CN","ZH-TW","CS","UK","EL","RO","TH","VI","ID","TR" };
 
     /// <summary>
     /// Code is the key for every other table here and is always uppercase, for example "PT-BR" and
-    /// "ZH-TW". Culture is what Culture() and Money() format with. AuditFix21 is indexed by
-    /// AuditFix21Order, not by the order of these rows.
+    /// "ZH-TW". Culture is what Culture() and Money() format with. PositionalOverrides is indexed by
+    /// PositionalOverrideLanguages, not by the order of these rows.
     /// </summary>
     internal static readonly (string Code, string Native, string Culture)[] Supported = new[]
     {
@@ -150,7 +150,7 @@ internal static partial class ObdazoLocale
     };
 
     /// <summary>
-    /// Text reads this map after AdditionalV39 and before Dictionary, so an entry here wins over
+    /// Text reads this map after PreferredTranslations and before Dictionary, so an entry here wins over
     /// the same key in Dictionary for the same language. A second, uppercase lookup happens only as
     /// the last step before the English fallback.
     /// </summary>
@@ -207,7 +207,7 @@ internal static partial class ObdazoLocale
     /// Only the languages listed here get a notice. PrivacyNotice returns null for all others,
     /// including EN.
     /// </summary>
-    private static readonly Dictionary<string, string> PrivacyV39 = new()
+    private static readonly Dictionary<string, string> PrivacyNotices = new()
     {
         ["DE"] = "Datenschutz: Hinweise werden nur an Obdazo und Cloudflare gesendet.",
         ["ES"] = "Privacidad: los avisos van a Obdazo y Cloudflare.",
@@ -221,10 +221,10 @@ internal static partial class ObdazoLocale
         ["ZH-CN"] = "隐私：推送通知仅通过 Obdazo 与 Cloudflare 服务传送。",
     };
     /// <summary>
-    /// Per-language override maps that Text checks right after AuditFix21 and before the DE, PL and
+    /// Per-language override maps that Text checks right after PositionalOverrides and before the DE, PL and
     /// EN early returns. Any key placed here wins over the caller-supplied german and polish texts.
     /// </summary>
-    private static readonly Dictionary<string, Dictionary<string, string>> RewardsFix20 = new()
+    private static readonly Dictionary<string, Dictionary<string, string>> RewardTextOverrides = new()
     {
         ["DE"] = new Dictionary<string, string>(), ["ES"] = new Dictionary<string, string>(), ["FR"] = new Dictionary<string, string>(), ["IT"] = new Dictionary<string, string>(), ["NL"] = new Dictionary<string, string>(), ["PL"] = new Dictionary<string, string>(), ["PT-BR"] = new Dictionary<string, string>(), ["RU"] = new Dictionary<string, string>(), ["SV"] = new Dictionary<string, string>(), ["ZH-CN"] = new Dictionary<string, string>(),
     };
@@ -232,7 +232,7 @@ internal static partial class ObdazoLocale
     /// Text checks this map before Supplement and Dictionary, so for FR, NL, SV and ZH-CN these
     /// values take precedence over the same keys there.
     /// </summary>
-    internal static readonly Dictionary<string, Dictionary<string, string>> AdditionalV39 = new()
+    internal static readonly Dictionary<string, Dictionary<string, string>> PreferredTranslations = new()
     {
         ["FR"] = new() { ["Creator"] = "Créateur", ["Boosts"] = "Boosts", ["Boost"] = "Boost" },
         ["NL"] = new() { ["Creator"] = "Maker", ["Boosts"] = "Boosts", ["Boost"] = "Boost" },
@@ -240,11 +240,11 @@ internal static partial class ObdazoLocale
         ["ZH-CN"] = new() { ["Creator"] = "创作者", ["Boosts"] = "加成", ["Boost"] = "加成" },
     };
     /// <summary>
-    /// The code is compared ordinally and case-sensitively against AuditFix21Order, so callers pass a
+    /// The code is compared ordinally and case-sensitively against PositionalOverrideLanguages, so callers pass a
     /// normalized uppercase code. On a miss, text is set to an empty string and false is returned.
     /// </summary>
-    private static bool TryFix21(string code, string key, out string text)
-    { int i = Array.IndexOf(AuditFix21Order, code); if (i >= 0 && AuditFix21.TryGetValue(key, out var values) && i < values.Length) { text = values[i]; return true; } text=""; return false; }
+    private static bool TryPositionalOverride(string code, string key, out string text)
+    { int i = Array.IndexOf(PositionalOverrideLanguages, code); if (i >= 0 && PositionalOverrides.TryGetValue(key, out var values) && i < values.Length) { text = values[i]; return true; } text=""; return false; }
     /// <summary>
     /// The comparison ignores case, so "pt-br", "Pt-Br" and "PT-BR" are all accepted. Null is never
     /// supported.
@@ -262,18 +262,18 @@ internal static partial class ObdazoLocale
     internal static System.Globalization.CultureInfo Culture(string? code)
     { var value = Normalize(code); foreach (var s in Supported) if (s.Code == value) return System.Globalization.CultureInfo.GetCultureInfo(s.Culture); return System.Globalization.CultureInfo.GetCultureInfo("en-GB"); }
     /// <summary>
-    /// Lookup order: AuditFix21, RewardsFix20, then an early return for DE, PL and EN, then
-    /// AdditionalV39, Supplement, Dictionary (exact key, then uppercase key), Supplement (uppercase
+    /// Lookup order: PositionalOverrides, RewardTextOverrides, then an early return for DE, PL and EN, then
+    /// PreferredTranslations, Supplement, Dictionary (exact key, then uppercase key), Supplement (uppercase
     /// key), and finally the English text. The first hit wins.
     /// </summary>
     internal static string Text(string language,string english,string german="",string polish="")
     { var l=Normalize(language);
-      if (TryFix21(l,english,out var locked)) return locked;
-      if (RewardsFix20.TryGetValue(l, out var rewardPack) && rewardPack.TryGetValue(english, out var pack)) return pack;
+      if (TryPositionalOverride(l,english,out var locked)) return locked;
+      if (RewardTextOverrides.TryGetValue(l, out var rewardPack) && rewardPack.TryGetValue(english, out var pack)) return pack;
       // DE, PL and EN stop here. An empty german or polish argument falls back to English rather
       // than searching the tables below.
       if(l=="DE")return german.Length<=0?english:german; if(l=="PL")return polish.Length<=0?english:polish; if(l=="EN")return english;
-      if (AdditionalV39.TryGetValue(l, out var additional) && additional.TryGetValue(english, out var extra))
+      if (PreferredTranslations.TryGetValue(l, out var additional) && additional.TryGetValue(english, out var extra))
         return extra;
       if (Supplement.TryGetValue(l, out var supplement) && supplement.TryGetValue(english, out var extended))
         return extended;
@@ -296,12 +296,12 @@ internal static partial class ObdazoLocale
       // empty label.
       return english; }
     /// <summary>
-    /// AuditFix21 overrides first. After that the label must match a TrayEnglish entry exactly,
+    /// PositionalOverrides overrides first. After that the label must match a TrayEnglish entry exactly,
     /// including case and punctuation. Any miss, or an index beyond the language's array, returns
     /// the English text.
     /// </summary>
     internal static string TrayText(string language, string english)
-    { var l=Normalize(language); if(TryFix21(l,english,out var s))return s; if(!TrayTranslations.TryGetValue(l,out var values))return english; int i=Array.IndexOf(TrayEnglish,english); return i>=0 && i<values.Length ? values[i] : english; }
+    { var l=Normalize(language); if(TryPositionalOverride(l,english,out var s))return s; if(!TrayTranslations.TryGetValue(l,out var values))return english; int i=Array.IndexOf(TrayEnglish,english); return i>=0 && i<values.Length ? values[i] : english; }
     /// <summary>
     /// Chinese is decided by region or script: names containing TW, HK or Hant (for example "zh-HK"
     /// or "zh-Hant-MO") map to ZH-TW, and any other zh name maps to ZH-CN. Every Portuguese
@@ -350,14 +350,14 @@ internal static partial class ObdazoLocale
     /// Returns null, not an empty string, when the normalized language has no notice, so callers
     /// can tell "no notice" apart from an empty one.
     /// </summary>
-    internal static string? PrivacyNotice(string language) => PrivacyV39.TryGetValue(Normalize(language), out var value) ? value : null;
+    internal static string? PrivacyNotice(string language) => PrivacyNotices.TryGetValue(Normalize(language), out var value) ? value : null;
     /// <summary>
     /// Falls back to the key itself when the language or the key has no entry.
     /// </summary>
     internal static string RewardsText(string language, string key)
     {
         var normalized = Normalize(language);
-        return RewardsFix20.TryGetValue(normalized, out var map) && map.TryGetValue(key, out var value) ? value : key;
+        return RewardTextOverrides.TryGetValue(normalized, out var map) && map.TryGetValue(key, out var value) ? value : key;
     }
 
     /// <summary>

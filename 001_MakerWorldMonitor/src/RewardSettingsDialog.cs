@@ -14,7 +14,7 @@ namespace MakerWorldMonitor;
 /// </summary>
 sealed class RewardSettingsDialog : Window
 {
-    readonly ObdazoUiSkinFix27 skin;
+    readonly ObdazoUiSkin skin;
     readonly Brush accent;
     readonly Brush dim;
     readonly Brush foreground;
@@ -80,7 +80,7 @@ sealed class RewardSettingsDialog : Window
         // The incoming settings are copied, so changes made in the dialog never reach the caller's
         // object. The caller only gets new values through Choice after DialogResult is true.
         Choice = current.Copy();
-        skin = new ObdazoUiSkinFix27(theme);
+        skin = new ObdazoUiSkin(theme);
         accent = skin.Accent;
         dim = skin.Muted;
         foreground = skin.Text;
@@ -94,7 +94,7 @@ sealed class RewardSettingsDialog : Window
         var root = new Grid(); root.RowDefinitions.Add(new RowDefinition{ Height = new GridLength(52)}); root.RowDefinitions.Add(new RowDefinition{ Height = new GridLength(1, GridUnitType.Star)}); root.RowDefinitions.Add(new RowDefinition{ Height = GridLength.Auto});
         // The rounded clip on the grid stops the square corners of the title bar and footer from
         // showing past the frame's 23-pixel corner radius, minus the frame border and margin.
-        var frame=new Border{Background=skin.FrameBackground,BorderBrush=skin.Border,BorderThickness=new Thickness(1),CornerRadius=new CornerRadius(23),Margin=new Thickness(2)}; ObdazoUiSkinFix27.RoundClip(root,21); frame.Child=root; Content=frame;
+        var frame=new Border{Background=skin.FrameBackground,BorderBrush=skin.Border,BorderThickness=new Thickness(1),CornerRadius=new CornerRadius(23),Margin=new Thickness(2)}; ObdazoUiSkin.RoundClip(root,21); frame.Child=root; Content=frame;
         // Only the left button starts a drag. DragMove throws when the left button is not pressed.
         var title = new DockPanel{Background=skin.ChromeBackground,LastChildFill=true}; title.MouseLeftButtonDown += (_,e)=>{ if(e.ChangedButton==MouseButton.Left) DragMove(); };
         var titleClose=skin.Button("×",false,38,true); titleClose.Width=42; titleClose.Margin=new Thickness(0,7,14,7); titleClose.Click += (_,_)=>{DialogResult=false; Close();}; DockPanel.SetDock(titleClose,Dock.Right); title.Children.Add(titleClose); title.Children.Add(new TextBlock{Text="●  LANDEREN  /  " + Label(language, "title").ToUpperInvariant(),Foreground=accent,FontSize=12,FontWeight=FontWeights.Bold,TextTrimming=TextTrimming.CharacterEllipsis,VerticalAlignment=VerticalAlignment.Center,Margin=new Thickness(24,0,12,0)}); Grid.SetRow(title,0); root.Children.Add(title);

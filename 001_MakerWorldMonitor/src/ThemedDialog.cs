@@ -67,7 +67,7 @@ public static class ThemedDialog
         var accentBorder = FindBrush(owner, "AccentBorderBrush", System.Windows.Media.Color.FromRgb(26, 83, 64));
         // A non-solid accent brush has no single colour to pass on, so the palette falls back to a
         // fixed colour. This fallback differs from the green fallback given to FindBrush above.
-        ObdazoUiSkinFix27 palette = new ObdazoUiSkinFix27(accent is SolidColorBrush solidAccent
+        ObdazoUiSkin palette = new ObdazoUiSkin(accent is SolidColorBrush solidAccent
             ? solidAccent.Color
             : System.Windows.Media.Color.FromRgb(255, 191, 77));
 

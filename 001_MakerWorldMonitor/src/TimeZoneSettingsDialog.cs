@@ -37,7 +37,7 @@ internal sealed class TimeZoneSettingsDialog : Window
     private readonly Brush subdued = Brush("#ADA89F");
     private readonly Brush panel = Brush("#121716");
     private readonly Brush input = Brush("#0B1110");
-    private readonly ObdazoUiSkinFix27 skin;
+    private readonly ObdazoUiSkin skin;
     private string T(string en, string de, string pl) => ObdazoLocale.Text(lang, en, de, pl);
 
     private static Brush Brush(string hex) => new SolidColorBrush((Color)ColorConverter.ConvertFromString(hex));
@@ -71,7 +71,7 @@ internal sealed class TimeZoneSettingsDialog : Window
     public TimeZoneSettingsDialog(string language, string? colorTheme = null)
     {
         lang = language;
-        skin = new ObdazoUiSkinFix27(colorTheme);
+        skin = new ObdazoUiSkin(colorTheme);
         // The brushes set in the field initializers are replaced here by the skin's colours.
         accent = skin.Accent; accentMuted = skin.DarkAccent; edge = skin.Border;
         panel = skin.SectionBackground; input = skin.SubtleBackground; text = skin.Text; subdued = skin.Muted;
@@ -103,7 +103,7 @@ internal sealed class TimeZoneSettingsDialog : Window
         root.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
         // The clip radius of 21 sits inside the outer border's radius of 23 with its 2 margin, so
         // child content does not paint over the rounded corners.
-        ObdazoUiSkinFix27.RoundClip(root, 21);
+        ObdazoUiSkin.RoundClip(root, 21);
         Content = new Border { Background = skin.FrameBackground, BorderBrush = skin.Border, BorderThickness = new(1), CornerRadius = new(23), Margin = new(2), Child = root };
         // The ScrollBar style is keyed by type, so every scrollbar in this window picks it up,
         // including the one in each selector's list.
@@ -278,7 +278,7 @@ internal sealed class TimeZoneSettingsDialog : Window
         // previous choice remains.
         var popup=new Popup{ PlacementTarget=button, Placement=PlacementMode.Bottom, StaysOpen=false, AllowsTransparency=true, HorizontalOffset=0 };
         var popupFrame=new Border{ Background=input, BorderBrush=accent, BorderThickness=new(1), CornerRadius=new(12), Padding=new(3), Child=stack };
-        ObdazoUiSkinFix27.RoundClip(popupFrame,11);
+        ObdazoUiSkin.RoundClip(popupFrame,11);
         popup.Child=popupFrame;
         // The popup width follows the dialog's current width, less 56 for the side margins, and is
         // clamped to 180..660. For example, a 720-wide window gives 664, clamped to 660, and the

@@ -1,6 +1,6 @@
 using System.Globalization;
 using Xunit;
-using static MakerWorldMonitor.CurrencyDisplayFix22;
+using static MakerWorldMonitor.CurrencyDisplay;
 
 namespace MakerWorldMonitor.Tests;
 

@@ -9,7 +9,7 @@ namespace MakerWorldMonitor
     /// caption of the button that starts sign-in. It uses the same lookup and English fallback as
     /// the sign-in panel texts.
     /// </summary>
-    internal static class FirstScanLocaleV53
+    internal static class WelcomeLocale
     {
         /// <summary>
         /// Each key's position is its index into every language array below, so each array must

@@ -10,7 +10,7 @@ namespace MakerWorldMonitor
     /// Builds the brushes for one accent colour and creates buttons styled with them. Surfaces are
     /// dark bases tinted by small fractions of the accent.
     /// </summary>
-    internal sealed class ObdazoUiSkinFix27
+    internal sealed class ObdazoUiSkin
     {
         internal Color AccentColor { get; }
         internal Brush Accent { get; }
@@ -24,14 +24,14 @@ namespace MakerWorldMonitor
         internal Brush HoverBorder { get; }
         internal Brush OnAccent { get; }
 
-        internal ObdazoUiSkinFix27(string theme) : this(NotificationPalette.Accent(theme))
+        internal ObdazoUiSkin(string theme) : this(NotificationPalette.Accent(theme))
         { }
 
         internal Brush Text { get; } = New(Color.FromRgb(245, 245, 244));
 
         internal Brush Muted { get; } = New(Color.FromRgb(176, 178, 178));
 
-        internal ObdazoUiSkinFix27(Color accent)
+        internal ObdazoUiSkin(Color accent)
         {
             AccentColor = accent;
             Accent = New(accent);
@@ -223,7 +223,7 @@ namespace MakerWorldMonitor
         }
     }
 
-    internal static class GoalFix5Locale
+    internal static class GoalLocale
     {
         // Slot indices into each language row; 4 and 5 are read by number.
         internal const int Clear = 0, NextCaption200 = 1, Next200Caption = 2, GoalSaveFailed = 3, AskClear = 6,

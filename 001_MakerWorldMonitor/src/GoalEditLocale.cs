@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace MakerWorldMonitor
 {
-    internal static class GoalFix6Locale
+    internal static class GoalEditLocale
     {
         /// <summary>
         /// Returns the "Edit" label for the language, falling back to English for unknown codes.
@@ -14,7 +14,7 @@ namespace MakerWorldMonitor
         }
 
         /// <summary>
-        /// Lookup ignores case; keys match the codes used in GoalFix5Locale.
+        /// Lookup ignores case; keys match the codes used in GoalLocale.
         /// </summary>
         private static readonly Dictionary<string, string> Edit = new Dictionary<string, string>(
             System.StringComparer.OrdinalIgnoreCase)

@@ -8,7 +8,7 @@ namespace MakerWorldMonitor
     /// progress lines, and the close-during-sync dialog. The tables are read-only after type
     /// initialization, so concurrent calls to Text only read shared state.
     /// </summary>
-    internal static class FirstScanLocaleV51
+    internal static class FirstScanLocale
     {
         /// <summary>
         /// Lookup tokens for the status texts, in the fixed order shared by every row in Words.

@@ -8,7 +8,7 @@ namespace MakerWorldMonitor
     /// Looks up the fixed texts of the sign-in panel and its retry status line by key, per
     /// language, falling back to English when a language has no table.
     /// </summary>
-    internal static class FirstScanLocaleV52
+    internal static class SignInLocale
     {
         /// <summary>
         /// The position of each key is the index into every language array in Words, so this order

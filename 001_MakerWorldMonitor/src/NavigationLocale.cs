@@ -1,6 +1,6 @@
 namespace MakerWorldMonitor;
 
-internal static class NavigationLocaleV54
+internal static class NavigationLocale
 {
     // Any screen index from 0 to 4 gives the same prompt.
     internal const int Open = 0;

@@ -9,7 +9,7 @@ namespace MakerWorldMonitor;
 /// Holds the display currency and its USD exchange rate, persisted to a JSON file; every amount
 /// passed to Format is taken as USD and converted with Rate.
 /// </summary>
-internal static class CurrencyDisplayFix22
+internal static class CurrencyDisplay
 {
     internal static readonly string[] Codes = ["USD", "EUR", "PLN", "GBP", "SEK", "HUF", "BRL", "RUB", "JPY", "KRW", "CNY", "TWD", "CZK", "UAH", "RON", "THB", "TRY", "VND", "IDR"];
     private static readonly string FilePath = Path.Combine(AppPaths.DataDirectory, "display-currency-fix22.json");
