@@ -321,7 +321,7 @@ public sealed partial class HiddenMakerWorldEngine : IDisposable
             {
                 if (firstScanCheckpoint != null && firstScanCheckpoint.Pages.Count > 0)
                 {
-                    // MW-04: never replay a checkpoint after a changed head.
+                    // Never replay a checkpoint after a changed head.
                     // This includes fewer rows at a different position: the
                     // prior checkpoint is preserved for audit, but no partial or
                     // quarantined ledger receives arbitrary selection.
@@ -331,7 +331,7 @@ public sealed partial class HiddenMakerWorldEngine : IDisposable
                         PauseManualRescan(firstScanCheckpoint.Pages.Count, firstScanCheckpoint.TotalPageHint, "pagination-shifted-by-new-transactions");
                         return;
                     }
-                    // MW-04: a saved partial scan is not authoritative once
+                    // A saved partial scan is not authoritative once
                     // page one has moved. Preserve the former checkpoint as a
                     // quarantined backup, then require a brand-new scan/commit.
                     App.Log("FIRST SCAN PAGE-ONE CHANGED: verified fresh data differs; preserving former checkpoint as backup and deferring a new full scan.");
@@ -681,7 +681,7 @@ public sealed partial class HiddenMakerWorldEngine : IDisposable
 
             if (!firstScan) break;
             var numericNextAvailable = root.TryGetProperty("numericNextAvailable", out var numericNextElement) && numericNextElement.ValueKind == JsonValueKind.True;
-            // v5.6.0.3 final-page proof: when the numbered control already ends
+            // Final-page proof: when the numbered control already ends
             // at the terminal page and the first list advertised a later numeric
             // page, the old DOM signature is enough to prove that no additional
             // page can exist. Preserve the stricter continuation path for every
@@ -804,7 +804,7 @@ public sealed partial class HiddenMakerWorldEngine : IDisposable
                 {
                     var freshDiffIds = freshScanPositive.Concat(freshScanExpenses);
                     var diffResult = HistoryDifferenceDiagnostics.Compare(stateKnownListForDiff, freshDiffIds);
-                    // MW-02: these fingerprints are read-only operational diagnostics. Do not
+                    // These fingerprints are read-only operational diagnostics. Do not
                     // persist individual operations, external marks or transaction IDs here.
                     App.Log($"HISTORY DIFF DIAGNOSTIC (READ ONLY): baseline={diffResult.BaselineCount}, " +
                         $"fresh={diffResult.FreshCount}, overlap={diffResult.OverlapCount}, " +

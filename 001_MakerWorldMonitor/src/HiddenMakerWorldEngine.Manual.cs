@@ -65,7 +65,7 @@ public sealed partial class HiddenMakerWorldEngine : IDisposable
         int ownerProbeFailures = 0;
         while (!await VerifyPrivateOwnerAsync(token))
         {
-            // FIX49: an already-verified saved account must not be downgraded because a
+            // An already-verified saved account must not be downgraded because a
             // later MakerWorld/private-profile probe is temporarily unavailable.  Never
             // select//wait for a new account here, never navigate to a new account and
             // never write/delete identity or account-bound analytics.  Keep the saved
@@ -90,7 +90,7 @@ public sealed partial class HiddenMakerWorldEngine : IDisposable
         // through ThrowIfCancellationRequested or through Task.Delay throwing.
         while (ownerRestore is OwnerRestoreOutcome.Deferred or OwnerRestoreOutcome.Cancelled)
         {
-            // FIX49: OFFLINE/UNVERIFIED is deliberately not treated like logout/corruption.
+            // OFFLINE/UNVERIFIED is deliberately not treated like logout/corruption.
             // Keep the saved snapshot and cookies; wait a bounded amount and retest the
             // SAME private account proof in the background.  A genuine logout still sends
             // issue != null.  Different account => Conflict; identity corruption => hard fail.
@@ -109,7 +109,7 @@ public sealed partial class HiddenMakerWorldEngine : IDisposable
         // below, where the creator check still applies.
         if (ownerRestore == OwnerRestoreOutcome.Conflict)
         {
-            // FIX53: never write over another MakerWorld account's storage.
+            // Never write over another MakerWorld account's storage.
             ThemedDialog.Inform(
                 Application.Current.MainWindow,
                 TL("ACCOUNT VERIFICATION REQUIRED", "KONTOBESTÄTIGUNG ERFORDERLICH", "WYMAGANA WERYFIKACJA KONTA"),
@@ -142,7 +142,7 @@ public sealed partial class HiddenMakerWorldEngine : IDisposable
         // The assignment below copies this value into catchUpPending, so it must be computed
         // first.
         historyImported = hasVerifiedSnapshot();
-        // FIX48: a verified saved-snapshot relaunch already loaded its Balance in the
+        // A verified saved-snapshot relaunch already loaded its Balance in the
         // first MakerWorld Billing pass.  Do not immediately repeat no-cache Billing;
         // automatic evidence stays off and rare foreground safety remains for stale sessions.
         catchUpPending = historyImported;
@@ -169,7 +169,7 @@ public sealed partial class HiddenMakerWorldEngine : IDisposable
         // Analytics are reset before either loop starts, so no data from a previous owner carries
         // over.
         ResetAnalyticsForOwner();
-        // FIX53.0.5: static analytics are independent. They can hydrate before
+        // Static analytics are independent. They can hydrate before
         // Billing verification together with Prints; owner-scoped event history stays later.
         if (analyticsWeb is not null) analyticsTask = RunIndependentAnalyticsLoopAsync(token);
         runLoopTask = RunLoopAsync(token);
@@ -310,7 +310,7 @@ public sealed partial class HiddenMakerWorldEngine : IDisposable
         authSurface.RowDefinitions.Clear();
         authSurface.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
         authSurface.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
-        // v4.9.6: make the login surface fully opaque.
+        // Make the login surface fully opaque.
         authSurface.Background = new SolidColorBrush(Color.FromRgb(7, 18, 13));
 
         var header = new StackPanel { Background = new SolidColorBrush(Color.FromRgb(12, 33, 25)) };

@@ -450,7 +450,7 @@ namespace MakerWorldMonitor
   // are incomplete and the existing DOM metrics fallback is used.
   let fallbackAvatarUrl=null,fallbackLevel=null;
   const ownProfileRoute=/^\/(?:[a-z]{2}(?:-[a-z]{2})?\/)?@[^/]+\/?$/i.test(location.pathname);
-  // v2.1: read exact, unrounded metrics from the creator profile's Next.js payload.
+  // Read exact, unrounded metrics from the creator profile's Next.js payload.
   // Never confuse followCount (accounts followed by creator) with fanCount.
   // No extra navigation, clicking, external requests or authentication changes.
   try {
@@ -1363,7 +1363,7 @@ const privatePointRead=()=>{
   const totalPages=numbers.length?Math.max(...numbers.map(e=>Number((e.textContent||'').trim()))):0;
   const active=numbers.find(e=>[e,e.parentElement].some(n=>n&&(n.getAttribute('aria-current')==='page'||/active|selected|current/i.test(String(n.className||'')))));
   const currentPage=active?Number((active.textContent||'').trim()):0;
-  // v5.6: MakerWorld uses ""Go to next page"". Do not require ""next""
+  // MakerWorld uses ""Go to next page"". Do not require ""next""
   // at the beginning and never guess the next control from sibling <li> items.
   const label=e=>`${e.getAttribute('aria-label')||''} ${e.getAttribute('title')||''}`.trim();
   const controls=els.filter(e=>e.matches?.('button,a,[role=""button""]'));

@@ -57,7 +57,7 @@ public partial class MainWindow : Window
             if (allowNullArtifactRepair && File.Exists(marker) && CreatorIdentityMarker.HasNullArtifact(isolatedDirectory) &&
                 !IdentityMarkerMatches(isolatedDirectory, stablePayload))
             {
-                // v3.9.14 owner-proven repair: the exact v3.9.10 parser defect
+                // Owner-proven repair: the exact v3.9.10 parser defect
                 // wrote /users/null even while profile.identity.userId/handle
                 // contained the stable MakerWorld identifier. This never treats
                 // an empty marker as a wildcard. The repair requires an already
@@ -175,7 +175,7 @@ public partial class MainWindow : Window
             {
                 if (verified == VerifiedHistoryStore.ReadResult.Loaded)
                 {
-                    // v3.9.27: one-time bounded non-destructive rebuild of
+                    // One-time bounded non-destructive rebuild of
                     // cents/non-catalog rows from the store's last verified
                     // generation. Best-effort, idempotent, never a ledger edit.
                     RecoverVerifiedHistoryTime(store, ref loadedState, ref loadedAudit);

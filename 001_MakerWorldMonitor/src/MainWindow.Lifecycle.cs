@@ -200,7 +200,7 @@ public partial class MainWindow : Window
         // removed.
         if (!observingTimeChanges)
         {
-            // FIX13: local-calendar rollover and language changes happen without restarting the plugin.
+            // Local-calendar rollover and language changes happen without restarting the plugin.
             Microsoft.Win32.SystemEvents.TimeChanged += OnSystemTimeChanged;
             Microsoft.Win32.SystemEvents.UserPreferenceChanged += OnTimePreferenceChanged;
             observingTimeChanges = true;
@@ -239,7 +239,7 @@ public partial class MainWindow : Window
         privacyAccepted = File.Exists(privacyAcceptanceFile);
         if (privacyAccepted)
         {
-            // FIX44: paint only the last complete, showing-account audit behind the
+            // Paint only the last complete, showing-account audit behind the
             // splash. It is never the final dashboard until a private owner read and
             // SYSTEM LIVE prove the same account.
             if (!stateWriteBlocked && state.ImportComplete && lastScanAudit is not null
@@ -288,7 +288,7 @@ public partial class MainWindow : Window
     {
         // Placement is saved only on the final pass, after the engine has stopped.
         if (engineStoppedForExit) { SaveWindowPlacement(); return; }
-        // FIX62/FIX65: graceful shutdown must stop CDP scanning, polling, WebView2
+        // Graceful shutdown must stop CDP scanning, polling, WebView2
         // work and owned timers before closing, with a bounded deadline.
         e.Cancel = true;
         // Further close requests during the asynchronous shutdown stay cancelled and do not start
@@ -302,7 +302,7 @@ public partial class MainWindow : Window
         {
             // Window tasks get at most two seconds to stop.
             await windowTasks.StopAsync(TimeSpan.FromSeconds(2));
-            // FIX65: startup owns a separate guarded CreateAsync task. Request a
+            // Startup owns a separate guarded CreateAsync task. Request a
             // cooperative stop first and let a live CreateAsync finish at most five
             // seconds; cancellation remains the final fallback below.
             if (hiddenEngine is not null)
@@ -322,7 +322,7 @@ public partial class MainWindow : Window
                     {
                         App.Log("SHUTDOWN: startup cancellation timed out; closing guarded WebView2");
                     }
-                    // FIX70 Cluster A: consuming the awaited task also observes a late
+                    // Consuming the awaited task also observes a late
                     // startup exception on the UI synchronization context.
                     catch (OperationCanceledException) { }
                     catch (Exception ex) { App.Log("SHUTDOWN: startup completion: " + ex.GetType().Name); }
@@ -332,7 +332,7 @@ public partial class MainWindow : Window
                 await hiddenEngine.StopAsync();
             }
         }
-        // FIX70 Cluster A: bounded cleanup can hit an unexpected WebView2, registry
+        // Bounded cleanup can hit an unexpected WebView2, registry
         // or native failure. Log that exact class and still complete shutdown in the
         // guaranteed finally path; never swallow the evidence.
         catch (Exception ex) { App.Log("SHUTDOWN: engine cancellation: " + ex.GetType().Name); }

@@ -282,7 +282,7 @@ internal static partial class ObdazoLocale
         // The exact key is tried first. Only after it misses does the uppercase form of the input
         // get a chance.
         if(map.TryGetValue(english,out string?found))return found;
-        // v34: tolerate expanded UPPERCASE labels (e.g. BOOSTS, MAKERWORLD REWARD).
+        // Tolerate expanded UPPERCASE labels (e.g. BOOSTS, MAKERWORLD REWARD).
         string upper = english.ToUpperInvariant();
         // For example, asking for "boosts" also matches a map key written as "BOOSTS". A key
         // stored in mixed case such as "Boosts" is not found through this path.
