@@ -34,7 +34,7 @@ internal readonly record struct DashboardAdaptiveLayout(
     bool CompactSummaryCards,
     int SummaryCardsPerRow,
     bool StackBoostRows,
-    bool StackCompeticionCards,
+    bool StackCompetitionCards,
     bool CompactTableHeader,
     bool StackTableRows,
     double ButtonFontSize,

@@ -290,7 +290,7 @@ internal static partial class ObdazoLocale
       }
       // Same uppercase retry against Supplement, used only when Dictionary has no entry for this
       // language or no match.
-      if (Supplement.TryGetValue(l, out var latin32) && latin32.TryGetValue(english.ToUpperInvariant(), out var uppercase))
+      if (Supplement.TryGetValue(l, out var upperSupplement) && upperSupplement.TryGetValue(english.ToUpperInvariant(), out var uppercase))
         return uppercase;
       // Untranslated texts are returned unchanged, so the interface shows English instead of an
       // empty label.
@@ -317,7 +317,7 @@ internal static partial class ObdazoLocale
     /// Money("PL", 12.5, "PLN") gives "12,50 zł" and Money("EN", 12.5, "USD") gives "$12.50".
     /// </summary>
     internal static string Money(string language,double value,string currency,int decimals=2)
-    { var ci=(System.Globalization.NumberFormatInfo)Culture(language).NumberFormat.Clone(); ci.CurrencySymbol=currency switch{"USD"=>"$","EUR"=>"€","PLN"=>"zł",_=>currency}; return value.ToString("C"+decimals.ToString(System.Globalization.CultureInfo.InvariantCulture),ci); }
+    { var format=(System.Globalization.NumberFormatInfo)Culture(language).NumberFormat.Clone(); format.CurrencySymbol=currency switch{"USD"=>"$","EUR"=>"€","PLN"=>"zł",_=>currency}; return value.ToString("C"+decimals.ToString(System.Globalization.CultureInfo.InvariantCulture),format); }
     /// <summary>
     /// The kind is trimmed, uppercased and has underscores turned into spaces, so "print_profile"
     /// becomes "PRINT PROFILE" and then "PRINT REWARD". Null, an empty string, "OTHER REWARD" and
