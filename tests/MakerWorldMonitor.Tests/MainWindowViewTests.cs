@@ -12,8 +12,8 @@ public sealed class MainWindowViewTests
     internal static string AppFolder()
     {
         var folder = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!Directory.Exists(Path.Combine(folder.FullName, "001_MakerWorldMonitor"))) folder = folder.Parent!;
-        return Path.Combine(folder.FullName, "001_MakerWorldMonitor");
+        while (!Directory.Exists(Path.Combine(folder.FullName, "MakerWorldMonitor"))) folder = folder.Parent!;
+        return Path.Combine(folder.FullName, "MakerWorldMonitor");
     }
 
     /// <summary>
