@@ -95,7 +95,7 @@ internal static class ActionDiagnostics
             // Only keys under id followed by a slash are removed, so id "a" does not cancel steps
             // of "ab".
             foreach (var key in PendingSteps.Keys)
-                if (key.StartsWith(id + "/", StringComparison.Ordinal) && PendingSteps.TryRemove(key, out var pending))
+                if (key.StartsWith(id + "/", StringComparison.Ordinal) && PendingSteps.TryRemove(key, out _))
                     Event(key, "CANCELLED", "reason=" + reason);
         }
     }

@@ -74,7 +74,7 @@ internal static class TransactionTime
             // fallback is not tried, so that evidence is never silently replaced.
             if (row["sourceDateTime"]?.GetValue<string>() is { } dateTime)
             {
-                if (TryParseStored(dateTime, out var parsedWall, out var exact, out _) &&
+                if (TryParseStored(dateTime, out _, out var exact, out _) &&
                     exact is { } offsetUtc && Plausible(wall, offsetUtc))
                 {
                     row["occurredAtUtc"] = offsetUtc.ToString("O", CultureInfo.InvariantCulture);
@@ -164,7 +164,7 @@ internal static class TransactionTime
         // The title may be missing, but if present it must be a string of at most 2000 characters.
         if (row.TryGetProperty("sourceProfileTitle", out var title) &&
             (title.ValueKind != JsonValueKind.String ||
-             title.GetString() is not { Length: <= 2000 } value))
+             title.GetString() is not { Length: <= 2000 }))
             throw new InvalidDataException("Invalid linked profile title");
         else if (title.ValueKind == JsonValueKind.String)
             record.SourceProfileTitle = title.GetString();
