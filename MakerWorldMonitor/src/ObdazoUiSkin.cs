@@ -226,7 +226,7 @@ namespace MakerWorldMonitor
     internal static class GoalLocale
     {
         // Slot indices into each language row; 4 and 5 are read by number.
-        internal const int Clear = 0, NextCaption200 = 1, Next200Caption = 2, GoalSaveFailed = 3, AskClear = 6,
+        internal const int Clear = 0, PointsToNext200Suffix = 1, ProgressToNext200Caption = 2, GoalSaveFailed = 3, AskClear = 6,
             AskClearDetail = 7, ConfirmClear = 8, Cancel = 9;
 
         /// <summary>
