@@ -1035,8 +1035,7 @@ const privatePointRead=()=>{
   }
   return {totalPoints:total.value,regularPoints:regular.value,exclusivePoints:exclusive.value};
 };  const pointRead=privatePointRead();
-  const exclusive=findAmount('exclusivePoints',exclusiveLabels);
-  if(pointRead && pointRead.exclusivePoints!==null) exclusive.value=pointRead.exclusivePoints;
+  const exclusive=pointRead?{value:pointRead.exclusivePoints}:findAmount('exclusivePoints',exclusiveLabels);
   const total=findAmount('totalPoints',totalLabels);
   const sameReadValid=!total.present || pointRead!==null;
   const usd=findAmount('cashUsd',cashLabels,true);
