@@ -36,8 +36,8 @@ internal static partial class ObdazoLocale
     };
     /// <summary>
     /// Keys are English source texts. Text looks each one up exactly first, then as the uppercase
-    /// form of the requested text. DE and PL return early in Text with the caller's german or
-    /// polish argument, so Text does not read these two maps.
+    /// form of the requested text. DE and PL return early in Text with a non-empty german or
+    /// polish argument, so these two maps are read only when the caller passes none.
     /// </summary>
     private static readonly Dictionary<string, Dictionary<string, string>> Dictionary = new()
     {
@@ -262,7 +262,8 @@ internal static partial class ObdazoLocale
     internal static System.Globalization.CultureInfo Culture(string? code)
     { var value = Normalize(code); foreach (var s in Supported) if (s.Code == value) return System.Globalization.CultureInfo.GetCultureInfo(s.Culture); return System.Globalization.CultureInfo.GetCultureInfo("en-GB"); }
     /// <summary>
-    /// Lookup order: PositionalOverrides, RewardTextOverrides, then an early return for DE, PL and EN, then
+    /// Lookup order: PositionalOverrides, RewardTextOverrides, then an early return for EN and for DE and PL
+    /// with a caller text, then
     /// PreferredTranslations, Supplement, Dictionary (exact key, then uppercase key), Supplement (uppercase
     /// key), and finally the English text. The first hit wins.
     /// </summary>
@@ -270,9 +271,9 @@ internal static partial class ObdazoLocale
     { var l=Normalize(language);
       if (TryPositionalOverride(l,english,out var locked)) return locked;
       if (RewardTextOverrides.TryGetValue(l, out var rewardPack) && rewardPack.TryGetValue(english, out var pack)) return pack;
-      // DE, PL and EN stop here. An empty german or polish argument falls back to English rather
-      // than searching the tables below.
-      if(l=="DE")return german.Length<=0?english:german; if(l=="PL")return polish.Length<=0?english:polish; if(l=="EN")return english;
+      // DE and PL stop here with the caller's german or polish text; an empty one searches the
+      // tables below. EN stops here.
+      if(l=="DE"&&german.Length>0)return german; if(l=="PL"&&polish.Length>0)return polish; if(l=="EN")return english;
       if (PreferredTranslations.TryGetValue(l, out var additional) && additional.TryGetValue(english, out var extra))
         return extra;
       if (Supplement.TryGetValue(l, out var supplement) && supplement.TryGetValue(english, out var extended))
@@ -322,11 +323,11 @@ internal static partial class ObdazoLocale
     /// The kind is trimmed, uppercased and has underscores turned into spaces, so "print_profile"
     /// becomes "PRINT PROFILE" and then "PRINT REWARD". Null, an empty string, "OTHER REWARD" and
     /// "MAKERWORLD REWARD" all collapse to "REWARD". Only the listed kinds are passed to Text,
-    /// using their uppercase form. Any other kind is returned as the caller gave it, untrimmed, and
-    /// null becomes an empty string.
+    /// in the tables' sentence case ("Print reward"), and the result is shown uppercase. Any other
+    /// kind is returned as the caller gave it, untrimmed, and null becomes an empty string.
     /// </summary>
     internal static string RewardKind(string language,string? kind)
-    { string raw=(kind??"").Trim().ToUpperInvariant().Replace('_',' '); raw=raw is ""or"OTHER REWARD"or"MAKERWORLD REWARD"?"REWARD":raw is "PRINT PROFILE"?"PRINT REWARD":raw; return raw is "REWARD" or "BOOSTS"or "BOOST" or "PRINT REWARD" or "MODEL REWARD" or "DAILY PROFILE REWARD" or "REWARD SUMMARY" or "WHILE YOU WERE AWAY" or "TEST" ? Text(language,raw) : kind ?? ""; }
+    { string raw=(kind??"").Trim().ToUpperInvariant().Replace('_',' '); raw=raw is ""or"OTHER REWARD"or"MAKERWORLD REWARD"?"REWARD":raw is "PRINT PROFILE"?"PRINT REWARD":raw; return raw is "REWARD" or "BOOSTS"or "BOOST" or "PRINT REWARD" or "MODEL REWARD" or "DAILY PROFILE REWARD" or "REWARD SUMMARY" or "WHILE YOU WERE AWAY" or "TEST" ? Text(language,raw[..1]+raw[1..].ToLowerInvariant()).ToUpperInvariant() : kind ?? ""; }
     /// <summary>
     /// The exact source "MakerWorld reward" (ignoring case) becomes "MakerWorld • " plus the
     /// localized REWARD label. Otherwise the text is split at the first '•': the part before it is

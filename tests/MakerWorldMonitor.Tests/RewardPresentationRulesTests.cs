@@ -41,6 +41,14 @@ public sealed class RewardPresentationRulesTests
     }
 
     [Fact]
+    public void RewardKindsShowInTheChosenLanguage()
+    {
+        Assert.Equal("PRINT REWARD", ObdazoLocale.RewardKind("EN", "print_profile"));
+        Assert.Equal("NAGRODA ZA DRUK", ObdazoLocale.RewardKind("PL", "print_profile"));
+        Assert.Equal("加成", ObdazoLocale.RewardKind("ZH-CN", "boost"));
+    }
+
+    [Fact]
     public void PresentationQueueKeepsTheNewestSixtyFour()
     {
         var queue = new BoundedPresentationQueue<int>();
